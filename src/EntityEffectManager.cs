@@ -56,7 +56,7 @@ public class EntityEffectManager : MonoBehaviourX
 			EntityEffectTaskBase battleEffectTaskBase = entityEffectTasks[j];
 			if( shaded )
 			{
-				if( null==battleEffectTaskBase.source || battleEffectTaskBase.source.layer != (int)ObjectLayer.SHADED)
+				if( null==battleEffectTaskBase.source || battleEffectTaskBase.source.layer != (int)LAYER_ID.Shade)
 				{
 					continue;
 				}

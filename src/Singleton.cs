@@ -2,7 +2,6 @@
  * Lazily creates one shared T on the first read of Ins: new T() for reference types, default(T)
  * for value types.
  */
-using LuaFramework;
 using UnityEngine;
 
 public class Singleton<T> where T : new()

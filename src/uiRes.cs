@@ -3,7 +3,6 @@
  * has run.
  */
 using UnityEngine;
-using LuaFramework;
 
 public class UIRes : Singleton<UIRes>
 {

@@ -1,0 +1,62 @@
+// Stand-in for NGUI's EventDelegate: a callback kept in the event lists of widgets and tweeners.
+using System;
+using System.Collections.Generic;
+
+public class EventDelegate
+{
+	public delegate void Callback();
+
+	Callback mCallback;
+
+	public EventDelegate() { }
+	public EventDelegate(Callback call) { mCallback = call; }
+
+	public bool isValid { get { return mCallback != null; } }
+
+	public bool Execute()
+	{
+		if (mCallback == null) return false;
+		mCallback();
+		return true;
+	}
+
+	// Runs every delegate of the list; a callback may change the list while it runs.
+	public static void Execute(List<EventDelegate> list)
+	{
+		if (list == null) return;
+		for (int i = 0; i < list.Count; ++i)
+		{
+			EventDelegate del = list[i];
+			if (del != null) del.Execute();
+		}
+	}
+
+	// Adds the callback unless an equal one is already in the list.
+	public static EventDelegate Add(List<EventDelegate> list, Callback callback)
+	{
+		if (list == null || callback == null) return null;
+		foreach (EventDelegate del in list)
+			if (del != null && del.mCallback != null && del.mCallback.Equals(callback)) return del;
+		EventDelegate ed = new EventDelegate(callback);
+		list.Add(ed);
+		return ed;
+	}
+
+	public static void Add(List<EventDelegate> list, EventDelegate ev)
+	{
+		if (list == null || ev == null) return;
+		foreach (EventDelegate del in list)
+			if (del != null && del.Equals(ev)) return;
+		list.Add(ev);
+	}
+
+	public override bool Equals(object obj)
+	{
+		EventDelegate other = obj as EventDelegate;
+		if (other == null) return false;
+		if (ReferenceEquals(this, other)) return true;
+		return mCallback != null && mCallback.Equals(other.mCallback);
+	}
+
+	public override int GetHashCode() { return mCallback != null ? mCallback.GetHashCode() : 0; }
+}
