@@ -517,6 +517,10 @@ public class ActorManager : MonoBehaviourX
 
         if (rec.Count > 0)
         {
+            if (DEBUG_WRITE_BATTLE_RECORD)
+            {
+                syncs[syncFrame] = rec;
+            }
             LuaFunSet.SetActorsPosition(rec);
         }
     }
@@ -631,17 +635,55 @@ public class ActorManager : MonoBehaviourX
         UpdateFireFocus();
     }
 
+    // The positions recorded at each sync frame, one line an actor: frame, id, position.
     public void WriteBattleLog()
     {
+        if (!DEBUG_WRITE_BATTLE_RECORD)
+        {
+            return;
+        }
+        List<int> frames = new List<int>(syncs.Keys);
+        frames.Sort();
+        DbgLogFile.Open("BattleLog.txt");
+        foreach (int frame in frames)
+        {
+            foreach (SyncActPos pos in syncs[frame])
+            {
+                DbgLogFile.Append(string.Format("{0} {1} {2}\n", frame, pos.id, pos.pos));
+            }
+        }
+        DbgLogFile.Flush();
+        DbgLogFile.Close();
     }
 
     public List<SyncCheckerFrame> checkFrames = new List<SyncCheckerFrame>();
     public void SyncCheckFrame(string info, int frameId, int subFrameId)
     {
+        if (!DEBUG_WRITE_BATTLE_RECORD)
+        {
+            return;
+        }
+        SyncCheckerFrame frame = new SyncCheckerFrame();
+        frame.frameId = frameId;
+        frame.subFrameId = subFrameId;
+        frame.info = info;
+        checkFrames.Add(frame);
     }
 
+    // The check frames in the order they came, one line each: frame.subFrame info.
     public void WriteCheckLog()
     {
+        if (!DEBUG_WRITE_BATTLE_RECORD)
+        {
+            return;
+        }
+        DbgLogFile.Open("CheckLog.txt");
+        foreach (SyncCheckerFrame frame in checkFrames)
+        {
+            DbgLogFile.Append(string.Format("{0}.{1} {2}\n", frame.frameId, frame.subFrameId, frame.info));
+        }
+        DbgLogFile.Flush();
+        DbgLogFile.Close();
     }
 
     public void ClearAll()
@@ -665,13 +707,17 @@ public class ActorManager : MonoBehaviourX
         }
     }
 
+    // A battle record kept in the debug log folder, read back by ReadProto (null when missing).
     public void WriteProto(string filename, byte[] buffer)
     {
+        BaseHelper.MakDirValid(DirDefine.DBGLOG_DIR);
+        System.IO.File.WriteAllBytes(System.IO.Path.Combine(DirDefine.DBGLOG_DIR, filename), buffer);
     }
 
     public byte[] ReadProto(string filename)
     {
-        return null;
+        string path = System.IO.Path.Combine(DirDefine.DBGLOG_DIR, filename);
+        return System.IO.File.Exists(path) ? System.IO.File.ReadAllBytes(path) : null;
     }
 
     public int GetActorCount()

@@ -53,7 +53,7 @@ public class AnimatedScroll : MonoBehaviour {
 			_playState=false;
 		}else if(_startTime+t1<=Time.time) {
 			//spring
-			float deltaT=Time.time-_startTime;
+			float deltaT=Time.time-_startTime-t1;
 			float lerp=deltaT/t2;
 			transform.localPosition=new Vector3(nowPos.x,tarY+_springOffset-_springOffset*lerp,nowPos.z);
 		}else{

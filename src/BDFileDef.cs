@@ -86,7 +86,8 @@ public static class BDFileDef
     {
         try
         {
-            BaseHelper.MakDirValid(DirDefine.DOCUMENT_DIR);
+            // the patch folder is part of the released layout (a major patch's download lists it)
+            BaseHelper.MakDirValid(DirDefine.DOCUMENT_PATCH_DIR);
             PatchFileUpdate.MarkReleaseFileFlag();
         }
         catch (Exception e)

@@ -8,6 +8,7 @@ public static class DbgLogFile {
 
     public static void Open(string filename) {
 
+        BaseHelper.MakDirValid(DirDefine.DBGLOG_DIR);
         string pathName = Path.Combine(DirDefine.DBGLOG_DIR, filename);
         // Any earlier file of this name is removed first, so Append mode still starts each session
         // with an empty file.

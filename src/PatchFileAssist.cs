@@ -87,6 +87,7 @@ public static class PatchAssist
     public static List<PatchFileTask> GetPatchTasks(VersionData source, VersionData target, SecurityElement root)
     {
         List<PatchFileTask> taskList = new List<PatchFileTask>();
+        source = source.Clone(); // walk on a copy: the caller's version (GlobeVar.localVersion) stays until a patch is in
         SecurityElement node = null;
         VersionData nextSource;
         while (GetNextConfig(source, root, target, out node, out nextSource))

@@ -1,6 +1,6 @@
 /*
  * Hands the platform SDK's answers to the Lua side as events through LuaFunSet.FireEvent:
- * SDKBeforeLogin, SDKLogin(param), SDKLogout(param) and SDKUpdateApp(param).
+ * SDKBeforeLogin, SDKLogin(param), SDKLogout(param), SDKPayResult(param) and SDKUpdateApp(param).
  */
 public static class SDKReceiver
 {
@@ -17,6 +17,11 @@ public static class SDKReceiver
     public static void OnLogout(string param)
     {
         LuaFunSet.FireEvent("SDKLogout", new object[] { param });
+    }
+
+    public static void OnPayResult(string param)
+    {
+        LuaFunSet.FireEvent("SDKPayResult", new object[] { param });
     }
 
     public static void OnSDKUpdateApp(string param)

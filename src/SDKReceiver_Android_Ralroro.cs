@@ -1,6 +1,6 @@
 /*
  * Receives callbacks from the Java SDK as Unity messages, which call these methods by name, so
- * they must not be renamed. Login, logout and init-finished events are forwarded to SDKReceiver.
+ * they must not be renamed. Login, logout, pay-result and init-finished events are forwarded to SDKReceiver.
  */
 using UnityEngine;
 
@@ -20,7 +20,7 @@ public class SDKReceiver_Android_Ralroro : MonoBehaviour
     // SDK支付的回调
     void U3D_payResultCallBack(string paramNoti)
     {
-
+        SDKReceiver.OnPayResult(paramNoti);
     }
     void U3D_closeWebViewCallBack(string paramNoti)
     {

@@ -39,7 +39,10 @@ public class SDKSender_Android_Ralroro : SDKSenderImplInterface {
     }
     private static void JNI_exchangeGoods(double paramPrice, string paramBillNo, string paramBillTitle, string paramRoleId, int paramZoneId)
     {
-
+        using (AndroidJavaClass jc = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
+        {
+            jc.CallStatic("exchangeGoods", paramPrice, paramBillNo, paramBillTitle, paramRoleId, paramZoneId);
+        }
     }
     private static string JNI_getUnionId()
     {

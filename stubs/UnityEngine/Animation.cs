@@ -11,6 +11,7 @@ namespace UnityEngine
         public float length = 1f;
         public float frameRate = 30f;
         public WrapMode wrapMode = WrapMode.Default;
+        public string endEvent; // host side: the function the clip's animation event calls on the object at the clip's end
         public AnimationClip() { }
         public AnimationClip(string name, float length, WrapMode wrapMode) { this.name = name; this.length = length; this.wrapMode = wrapMode; }
     }
@@ -29,7 +30,7 @@ namespace UnityEngine
 
     public class Animation : Behaviour, IEnumerable
     {
-        // host side: the clips this component holds, "name=length[:loop];..."; the first is the default clip.
+        // host side: the clips this component holds, "name=length[:loop][:EndEventFunction];..."; the first is the default clip.
         public string clips = "";
         public bool playAutomatically = true;
         public WrapMode wrapMode = WrapMode.Default;
@@ -51,7 +52,12 @@ namespace UnityEngine
                 float len;
                 if (rest.Length == 0 || !float.TryParse(rest[0], NumberStyles.Float, CultureInfo.InvariantCulture, out len)) len = 1f;
                 if (stateList.Find(x => x.name == n) == null)
-                    AddClip(new AnimationClip(n, len, rest.Length > 1 && rest[1].Trim() == "loop" ? WrapMode.Loop : WrapMode.Default), n);
+                {
+                    AnimationClip c = new AnimationClip(n, len, Array.Exists(rest, r => r.Trim() == "loop") ? WrapMode.Loop : WrapMode.Default);
+                    string last = rest.Length > 1 ? rest[rest.Length - 1].Trim() : "loop";
+                    if (last != "loop") c.endEvent = last;
+                    AddClip(c, n);
+                }
                 if (first && !clipSet) defaultClip = stateList.Find(x => x.name == n).clip;
                 first = false;
             }
@@ -110,7 +116,10 @@ namespace UnityEngine
             foreach (AnimationState s in stateList)
             {
                 if (!s.playing) continue;
+                float before = s.time;
                 s.time += Time.deltaTime * s.speed;
+                if (s.clip.endEvent != null && before < s.length && s.time >= s.length)
+                    gameObject.SendMessage(s.clip.endEvent, null, SendMessageOptions.DontRequireReceiver);
                 WrapMode m = s.wrapMode == WrapMode.Default ? wrapMode : s.wrapMode;
                 if (s.time < s.length || m == WrapMode.Loop || m == WrapMode.PingPong) continue;
                 if (m == WrapMode.ClampForever) s.time = s.length;
