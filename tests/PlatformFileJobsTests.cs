@@ -212,11 +212,16 @@ public class PlatformFileJobsTests
         }
         finally
         {
-            SDKSender.SetSenderImpl(null);
-            AndroidSdk.Reset();
-            BuildSetting.ReleaseMode = true;
-            Engine.Reset();
+            EndSdkGame();
         }
+    }
+
+    static void EndSdkGame()
+    {
+        SDKSender.SetSenderImpl(null);
+        AndroidSdk.Reset();
+        BuildSetting.ReleaseMode = true;
+        Engine.Reset();
     }
 
     [Fact]
@@ -242,10 +247,7 @@ public class PlatformFileJobsTests
         }
         finally
         {
-            SDKSender.SetSenderImpl(null);
-            AndroidSdk.Reset();
-            BuildSetting.ReleaseMode = true;
-            Engine.Reset();
+            EndSdkGame();
         }
     }
 
