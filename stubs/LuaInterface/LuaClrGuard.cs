@@ -14,7 +14,8 @@ namespace LuaInterface
 
         public IUserDataDescriptor HandleRegistration(IUserDataDescriptor newDescriptor, IUserDataDescriptor oldDescriptor)
         {
-            if (newDescriptor == null || oldDescriptor != null) return newDescriptor == null ? null : oldDescriptor;
+            if (newDescriptor == null) return null;
+            if (oldDescriptor != null) return oldDescriptor;
             return newDescriptor is ClrGuard ? newDescriptor : new ClrGuard(newDescriptor);
         }
     }

@@ -1,18 +1,13 @@
 // Stand-in for NGUI's BetterList: a growable array with a public size and buffer.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
-public class BetterList<T> : IEnumerable<T>
+public class BetterList<T>
 {
 	public T[] buffer = new T[8];
 	public int size = 0;
 
-	public T this[int i]
-	{
-		get { return buffer[i]; }
-		set { buffer[i] = value; }
-	}
+	public T this[int i] { get { return buffer[i]; } }
 
 	public void Add(T item)
 	{
@@ -33,17 +28,4 @@ public class BetterList<T> : IEnumerable<T>
 		}
 		return false;
 	}
-
-	public void Clear()
-	{
-		Array.Clear(buffer, 0, size);
-		size = 0;
-	}
-
-	public IEnumerator<T> GetEnumerator()
-	{
-		for (int i = 0; i < size; ++i) yield return buffer[i];
-	}
-
-	IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 }

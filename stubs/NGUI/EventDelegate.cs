@@ -8,10 +8,7 @@ public class EventDelegate
 
 	Callback mCallback;
 
-	public EventDelegate() { }
 	public EventDelegate(Callback call) { mCallback = call; }
-
-	public bool isValid { get { return mCallback != null; } }
 
 	public bool Execute()
 	{
@@ -35,19 +32,16 @@ public class EventDelegate
 	public static EventDelegate Add(List<EventDelegate> list, Callback callback)
 	{
 		if (list == null || callback == null) return null;
-		foreach (EventDelegate del in list)
-			if (del != null && del.mCallback != null && del.mCallback.Equals(callback)) return del;
 		EventDelegate ed = new EventDelegate(callback);
+		int i = list.IndexOf(ed);
+		if (i >= 0) return list[i];
 		list.Add(ed);
 		return ed;
 	}
 
 	public static void Add(List<EventDelegate> list, EventDelegate ev)
 	{
-		if (list == null || ev == null) return;
-		foreach (EventDelegate del in list)
-			if (del != null && del.Equals(ev)) return;
-		list.Add(ev);
+		if (list != null && ev != null && !list.Contains(ev)) list.Add(ev);
 	}
 
 	public override bool Equals(object obj)

@@ -9,16 +9,19 @@ public static class NGUITools
 		GameObject go = Object.Instantiate(prefab) as GameObject;
 		if (go == null) return null;
 		go.name = prefab.name;
-		if (parent != null)
-		{
-			Transform t = go.transform;
-			t.parent = parent.transform;
-			t.localPosition = Vector3.zero;
-			t.localRotation = Quaternion.identity;
-			t.localScale = Vector3.one;
-			go.layer = parent.layer;
-		}
+		if (parent != null) Attach(go, parent);
 		return go;
+	}
+
+	// Puts the object under the parent, on the parent's layer, at the parent's origin.
+	static void Attach(GameObject go, GameObject parent)
+	{
+		Transform t = go.transform;
+		t.parent = parent.transform;
+		t.localPosition = Vector3.zero;
+		t.localRotation = Quaternion.identity;
+		t.localScale = Vector3.one;
+		go.layer = parent.layer;
 	}
 
 	// A new child holding a widget of type T, drawn above every widget already under the parent.
@@ -26,12 +29,7 @@ public static class NGUITools
 	{
 		int depth = CalculateNextDepth(go);
 		GameObject child = new GameObject(typeof(T).Name);
-		child.layer = go.layer;
-		Transform t = child.transform;
-		t.parent = go.transform;
-		t.localPosition = Vector3.zero;
-		t.localRotation = Quaternion.identity;
-		t.localScale = Vector3.one;
+		Attach(child, go);
 		T widget = child.AddComponent<T>();
 		widget.depth = depth;
 		return widget;

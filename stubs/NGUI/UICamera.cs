@@ -16,10 +16,7 @@ public class UICamera : MonoBehaviour
 	public static BetterList<UICamera> list = new BetterList<UICamera>();
 	public static Camera currentCamera;
 	public static MouseOrTouch currentTouch;
-	public static int currentTouchID = -1;
-	public static Vector2 lastTouchPosition;
 	public static GameObject hoveredObject;
-	public static RaycastHit lastHit;
 
 	// How far (pixels) a touch may travel between press and release and still count as a click.
 	public float clickThreshold = 40f;
@@ -33,7 +30,7 @@ public class UICamera : MonoBehaviour
 	void OnDisable() { list.Remove(this); }
 
 	// True when a UI collider on a layer the camera draws lies under the screen point: the one of
-	// highest widget depth (then the nearest). Sets hoveredObject, lastHit and currentCamera.
+	// highest widget depth (then the nearest). Sets hoveredObject and currentCamera.
 	public static bool Raycast(Vector3 inPos)
 	{
 		for (int i = 0; i < list.size; ++i)
@@ -60,7 +57,6 @@ public class UICamera : MonoBehaviour
 			}
 			if (found)
 			{
-				lastHit = best;
 				hoveredObject = best.collider.gameObject;
 				currentCamera = cam;
 				return true;
@@ -118,8 +114,6 @@ public class UICamera : MonoBehaviour
 		touch.pos = pos;
 		GameObject over = Raycast(pos) ? hoveredObject : null;
 		currentTouch = touch;
-		currentTouchID = id;
-		lastTouchPosition = pos;
 		if (pressed)
 		{
 			touch.pressed = touch.current = over;
@@ -145,7 +139,6 @@ public class UICamera : MonoBehaviour
 			mTouches.Remove(id);
 		}
 		currentTouch = null;
-		currentTouchID = -1;
 	}
 
 	static void Notify(GameObject go, string funcName, object arg)
@@ -154,34 +147,21 @@ public class UICamera : MonoBehaviour
 	}
 
 	// host side: send one message to an object as a touch on it would, with current* set
-	// (the touch sits at the object's screen point, seen by the camera that draws its layer).
+	// (currentCamera is the camera that draws the object's layer).
 	static void HostSend(GameObject go, string funcName, object arg)
 	{
 		if (go == null) return;
 		Camera cam = NGUITools.FindCameraForLayer(go.layer);
+		if (cam != null) currentCamera = cam;
 		MouseOrTouch touch = new MouseOrTouch();
-		if (cam != null)
-		{
-			currentCamera = cam;
-			touch.pos = cam.WorldToScreenPoint(go.transform.position);
-		}
-		if (arg is Vector2) touch.delta = touch.totalDelta = (Vector2)arg;
 		touch.pressed = touch.current = go;
 		currentTouch = touch;
-		currentTouchID = 0;
-		lastTouchPosition = touch.pos;
 		Notify(go, funcName, arg);
 		currentTouch = null;
-		currentTouchID = -1;
 	}
 
 	// host side: a press and release on the object, then a click.
 	public static void Click(GameObject go) { Press(go, true); Press(go, false); HostSend(go, "OnClick", null); }
 	// host side: a press (true) or release (false) on the object.
 	public static void Press(GameObject go, bool pressed) { HostSend(go, "OnPress", pressed); }
-	// host side: a drag by delta pixels on the object.
-	public static void Drag(GameObject go, Vector2 delta) { HostSend(go, "OnDrag", delta); }
-	// host side: the dragged object enters (DragOver) or leaves (DragOut) the object.
-	public static void DragOver(GameObject go, GameObject dragged) { HostSend(go, "OnDragOver", dragged); }
-	public static void DragOut(GameObject go, GameObject dragged) { HostSend(go, "OnDragOut", dragged); }
 }

@@ -40,28 +40,19 @@ public class UILabel : UIWidget
 	{
 		string plain = NGUIText.StripSymbols(mText);
 		int size = Mathf.Max(mFontSize, 1);
-		List<string> lines;
-		switch (mOverflow)
+		List<string> lines = NGUIText.WrapText(plain, mOverflow == Overflow.ResizeFreely ? int.MaxValue : NGUIText.CharsPerLine(mWidth, size));
+		if (mOverflow == Overflow.ClampContent)
 		{
-			case Overflow.ResizeFreely:
-				lines = NGUIText.WrapText(plain, int.MaxValue);
-				break;
-			case Overflow.ClampContent:
+			int fit = mHeight / size;
+			if (lines.Count > fit) lines.RemoveRange(fit, lines.Count - fit);
+		}
+		else if (mOverflow == Overflow.ShrinkContent)
+		{
+			while (size > 1 && (lines.Count * size > mHeight || mWidth < size * 0.5f))
+			{
+				--size;
 				lines = NGUIText.WrapText(plain, NGUIText.CharsPerLine(mWidth, size));
-				int fit = mHeight / size;
-				if (lines.Count > fit) lines.RemoveRange(fit, lines.Count - fit);
-				break;
-			case Overflow.ShrinkContent:
-				lines = NGUIText.WrapText(plain, NGUIText.CharsPerLine(mWidth, size));
-				while (size > 1 && (lines.Count * size > mHeight || mWidth < size * 0.5f))
-				{
-					--size;
-					lines = NGUIText.WrapText(plain, NGUIText.CharsPerLine(mWidth, size));
-				}
-				break;
-			default:
-				lines = NGUIText.WrapText(plain, NGUIText.CharsPerLine(mWidth, size));
-				break;
+			}
 		}
 		mPrintedSize = NGUIText.Measure(lines, size);
 		if (mOverflow == Overflow.ResizeFreely) mWidth = Mathf.CeilToInt(mPrintedSize.x);

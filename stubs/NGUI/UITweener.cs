@@ -16,7 +16,6 @@ public abstract class UITweener : MonoBehaviour
 	bool mStarted;
 	float mDelayLeft;
 	float mFactor;
-	int mDirection = 1;
 
 	void Update()
 	{
@@ -29,10 +28,9 @@ public abstract class UITweener : MonoBehaviour
 			delta = -mDelayLeft;
 			mDelayLeft = 0f;
 		}
-		mFactor += (duration > 0f ? delta / duration : 1f) * mDirection;
-		if (duration <= 0f || (mDirection > 0 && mFactor >= 1f) || (mDirection < 0 && mFactor <= 0f))
+		mFactor = Mathf.Min(mFactor + (duration > 0f ? delta / duration : 1f), 1f);
+		if (mFactor >= 1f)
 		{
-			mFactor = duration <= 0f ? (mDirection > 0 ? 1f : 0f) : Mathf.Clamp01(mFactor);
 			Sample(mFactor, true);
 			enabled = false;
 			UITweener before = current;
@@ -43,19 +41,15 @@ public abstract class UITweener : MonoBehaviour
 		else Sample(mFactor, false);
 	}
 
-	// Puts the target back at the start of the current direction; the next run begins with the delay again.
+	// Puts the target back at the start; the next run begins with the delay again.
 	public void ResetToBeginning()
 	{
 		mStarted = false;
-		mFactor = mDirection < 0 ? 1f : 0f;
+		mFactor = 0f;
 		Sample(mFactor, false);
 	}
 
-	public void PlayForward()
-	{
-		mDirection = 1;
-		enabled = true;
-	}
+	public void PlayForward() { enabled = true; }
 
 	void Sample(float factor, bool isFinished)
 	{

@@ -9,7 +9,6 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length = 1f;
-        public float frameRate = 30f;
         public WrapMode wrapMode = WrapMode.Default;
         public string endEvent; // host side: the function the clip's animation event calls on the object at the clip's end
         public AnimationClip() { }
@@ -76,7 +75,6 @@ namespace UnityEngine
             stateList.RemoveAll(s => s.name == newName);
             stateList.Add(new AnimationState { clip = c, name = newName, wrapMode = c.wrapMode });
         }
-        public int GetClipCount() { return States().Count; }
         public AnimationClip GetClip(string clipName) { AnimationState s = this[clipName]; return s == null ? null : s.clip; }
         public AnimationState this[string clipName] { get { return States().Find(s => s.name == clipName); } }
         public IEnumerator GetEnumerator() { return States().GetEnumerator(); }

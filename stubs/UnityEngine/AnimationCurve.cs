@@ -7,21 +7,12 @@ namespace UnityEngine
     {
         public float time, value, inTangent, outTangent;
         public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0f; }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
 
     public class AnimationCurve
     {
         public Keyframe[] keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; Array.Sort(this.keys, (a, b) => a.time.CompareTo(b.time)); }
-        public int length { get { return keys.Length; } }
-        public Keyframe this[int index] { get { return keys[index]; } }
-        public int AddKey(float time, float value)
-        {
-            Keyframe[] k = new Keyframe[keys.Length + 1]; Array.Copy(keys, k, keys.Length); k[keys.Length] = new Keyframe(time, value);
-            Array.Sort(k, (a, b) => a.time.CompareTo(b.time)); keys = k;
-            return Array.FindIndex(keys, x => x.time == time);
-        }
         public float Evaluate(float time)
         {
             if (keys.Length == 0) return 0f;
@@ -33,15 +24,6 @@ namespace UnityEngine
             float dt = b.time - a.time, t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
             return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * a.outTangent * dt
                  + (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * b.inTangent * dt;
-        }
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float s = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0, s), new Keyframe(timeEnd, valueEnd, s, 0));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
         }
     }
 }

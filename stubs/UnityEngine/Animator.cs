@@ -7,13 +7,11 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal string stateName; internal int hash, tag; internal float len, time; internal bool loops;
-        public int nameHash { get { return hash; } }
         public int tagHash { get { return tag; } }
         public float length { get { return len; } }
         public float normalizedTime { get { return time; } }
         public bool loop { get { return loops; } }
         public bool IsName(string name) { return Animator.StringToHash(name) == hash || name == stateName; }
-        public bool IsTag(string t) { return Animator.StringToHash(t) == tag; }
     }
 
     public class Animator : Behaviour
@@ -24,7 +22,6 @@ namespace UnityEngine
         public string defaultState = "";
         public int layers = 1; // host side: the controller's layer count
         public float speed = 1f;
-        public bool applyRootMotion;
 
         Dictionary<int, object> parameters = new Dictionary<int, object>();
         Dictionary<string, AnimatorStateInfo> table;
@@ -41,19 +38,11 @@ namespace UnityEngine
         }
 
         public void SetBool(string name, bool v) { parameters[StringToHash(name)] = v; }
-        public void SetBool(int id, bool v) { parameters[id] = v; }
         public bool GetBool(string name) { return GetBool(StringToHash(name)); }
         public bool GetBool(int id) { object v; return parameters.TryGetValue(id, out v) && v is bool && (bool)v; }
         public void SetInteger(string name, int v) { parameters[StringToHash(name)] = v; }
-        public void SetInteger(int id, int v) { parameters[id] = v; }
         public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
         public int GetInteger(int id) { object v; return parameters.TryGetValue(id, out v) && v is int ? (int)v : 0; }
-        public void SetFloat(string name, float v) { parameters[StringToHash(name)] = v; }
-        public void SetFloat(int id, float v) { parameters[id] = v; }
-        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-        public float GetFloat(int id) { object v; return parameters.TryGetValue(id, out v) && v is float ? (float)v : 0f; }
-        public void SetTrigger(string name) { parameters[StringToHash(name)] = true; }
-        public void ResetTrigger(string name) { parameters.Remove(StringToHash(name)); }
 
         Dictionary<string, AnimatorStateInfo> Table()
         {

@@ -15,7 +15,7 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f, pitch = 1f;
-        public bool loop, mute, playOnAwake = true;
+        public bool loop, playOnAwake = true;
         bool playing;
         float t;
         // host side: the clip and volume of the last PlayOneShot, and how many were played

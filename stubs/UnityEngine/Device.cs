@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         static string uid;
         public static string deviceModel { get { return "PC"; } }
-        public static string deviceName { get { return Environment.MachineName; } }
         // a stable id for this machine: a hash of its name and first network address
         public static string deviceUniqueIdentifier
         {
@@ -25,7 +24,6 @@ namespace UnityEngine
             }
         }
         public static string operatingSystem { get { return Environment.OSVersion.VersionString; } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
         public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
         // no graphics device: the stand-in reports none
         public static int graphicsMemorySize { get { return 0; } }
@@ -35,19 +33,9 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         static readonly Dictionary<string, object> prefs = new Dictionary<string, object>();
-        public static void SetInt(string key, int value) { prefs[key] = value; }
-        public static int GetInt(string key) { return GetInt(key, 0); }
-        public static int GetInt(string key, int dflt) { object v; return prefs.TryGetValue(key, out v) && v is int ? (int)v : dflt; }
-        public static void SetFloat(string key, float value) { prefs[key] = value; }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float dflt) { object v; return prefs.TryGetValue(key, out v) && v is float ? (float)v : dflt; }
         public static void SetString(string key, string value) { prefs[key] = value; }
-        public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string dflt) { object v; return prefs.TryGetValue(key, out v) && v is string ? (string)v : dflt; }
-        public static bool HasKey(string key) { return prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { prefs.Remove(key); }
         public static void DeleteAll() { prefs.Clear(); }
-        public static void Save() { }
     }
 
     // host side: Engine.Reset calls this to clear the leaf stand-ins' static state between tests.

@@ -223,13 +223,13 @@ namespace UnityEngine
         }
 
         // ---- reflection ----
-        static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, Type), MethodInfo> methodCache = new Dictionary<(Type, string, Type), MethodInfo>();
         const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         // The most derived method of that name taking no argument, or one argument fitting value.
         internal static MethodInfo FindMethod(Type type, string name, object value)
         {
-            string key = type.FullName + ":" + name + ":" + (value == null ? "" : value.GetType().FullName);
+            var key = (type, name, value == null ? null : value.GetType());
             MethodInfo found;
             if (methodCache.TryGetValue(key, out found)) return found;
             for (Type t = type; t != null && t != typeof(Object) && found == null; t = t.BaseType)
@@ -308,8 +308,8 @@ namespace UnityEngine
             map[src.transform] = g.transform;
             g.layer = src.layer; g.tag = src.tag;
             if (!src.activeSelf) g.SetActive(false);
+            if (parent != null) g.transform.SetParent(parent, false);
             g.transform.CopyLocal(src.transform);
-            if (parent != null) { g.transform.SetParent(parent, false); g.transform.CopyLocal(src.transform); }
             foreach (Component c in src.components)
             {
                 if (c is Transform || c.destroyed) continue;
@@ -345,7 +345,7 @@ namespace UnityEngine
             if (v == null) return !type.IsValueType;
             if (v is Object) { object m; if (map.TryGetValue(v, out m)) result = m; return true; }
             Type vt = v.GetType();
-            if (vt.IsPrimitive || vt.IsEnum || v is string || vt.IsValueType) return true;
+            if (vt.IsValueType || v is string) return true;
             if (depth > 8 || v is Delegate) return false;
             if (v is Array)
             {
@@ -362,8 +362,7 @@ namespace UnityEngine
                 foreach (object x in l) { object e; if (CopyValue(x, et, map, depth + 1, out e)) n.Add(e); }
                 result = n; return true;
             }
-            if (vt.IsDefined(typeof(SerializableAttribute), false) && vt.Namespace != null && vt.Namespace.StartsWith("System")) return false;
-            if (!vt.IsDefined(typeof(SerializableAttribute), false)) return false;
+            if (!vt.IsDefined(typeof(SerializableAttribute), false) || (vt.Namespace != null && vt.Namespace.StartsWith("System"))) return false;
             object copy = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(vt);
             ConstructorInfo ctor = vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             if (ctor != null) ctor.Invoke(copy, null);

@@ -12,8 +12,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Shader> known = new Dictionary<string, Shader>();
         public Shader() { }
         public Shader(string name, params string[] props) { this.name = name; if (props.Length > 0) properties = props; } // host side
-        // host side: makes a shader (with its properties) the one Find returns for its name.
-        public static void Register(Shader s) { known[s.name] = s; }
         public static Shader Find(string name)
         {
             if (name == null) return null;
@@ -44,23 +42,12 @@ namespace UnityEngine
             if (valuesOwner != this) { values = new Dictionary<string, object>(values); valuesOwner = this; }
             return values;
         }
-        T Get<T>(string p, T dflt) { object v; return values.TryGetValue(p, out v) && v is T ? (T)v : dflt; }
 
         // A property exists when the shader declares it or a value was set.
         public bool HasProperty(string p) { return values.ContainsKey(p) || (sh != null && Array.IndexOf(sh.properties, p) >= 0); }
-        public void SetFloat(string p, float v) { Own()[p] = v; }
-        public float GetFloat(string p) { return Get(p, 0f); }
-        public void SetColor(string p, Color v) { Own()[p] = v; }
-        public Color GetColor(string p) { return Get(p, new Color(0, 0, 0, 0)); }
         public void SetVector(string p, Vector4 v) { Own()[p] = v; }
-        public Vector4 GetVector(string p) { return Get(p, Vector4.zero); }
-        public void SetTexture(string p, Texture v) { Own()[p] = v; }
-        public Texture GetTexture(string p) { return Get<Texture>(p, null); }
-        public Color color { get { return Get("_Color", Color.white); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
         public void EnableKeyword(string k) { if (!IsKeywordEnabled(k)) { var l = new List<string>(shaderKeywords); l.Add(k); shaderKeywords = l.ToArray(); } }
-        public void DisableKeyword(string k) { var l = new List<string>(shaderKeywords); l.Remove(k); shaderKeywords = l.ToArray(); }
         public bool IsKeywordEnabled(string k) { return Array.IndexOf(shaderKeywords, k) >= 0; }
     }
 

@@ -37,14 +37,9 @@ namespace UnityEngine
             get { return pathSet ? dest : transform.position; }
             set { dest = value; pathSet = true; }
         }
-        public bool SetDestination(Vector3 target) { destination = target; return true; }
         public Vector3 velocity { get { return vel; } set { vel = value; } }
-        public bool hasPath { get { return pathSet; } }
-        public bool isStopped { get { return stopped; } } // host side
-        public float remainingDistance { get { return pathSet ? Vector3.Distance(transform.position, dest) : 0f; } }
         public void Stop() { stopped = true; vel = Vector3.zero; }
         public void Resume() { stopped = false; }
-        public void ResetPath() { pathSet = false; vel = Vector3.zero; }
 
         // host side: walks the transform straight to the destination at `speed`, turning at `angularSpeed`.
         void Update()

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public float playbackSpeed = 1f;
         public float startSize = 1f, startSpeed = 5f, startLifetime = 5f, startDelay;
-        public Color startColor = Color.white;
         public float duration = 5f;
         public bool loop = true, playOnAwake = true;
         bool playing, paused;
@@ -15,8 +14,6 @@ namespace UnityEngine
 
         public float time { get { return t; } set { t = value; } }
         public bool isPlaying { get { return playing && !paused; } }
-        public bool isPaused { get { return paused; } }
-        public bool isStopped { get { return !playing && !paused; } }
 
         public void Play() { Play(true); }
         public void Play(bool withChildren) { Each(withChildren, p => { if (!p.playing) p.t = 0f; p.playing = true; p.paused = false; }); }

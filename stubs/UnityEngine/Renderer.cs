@@ -36,10 +36,7 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer { }
     public class LineRenderer : Renderer
     {
-        public bool useWorldSpace = true;
         Vector3[] positions = new Vector3[2];
-        public int positionCount { get { return positions.Length; } }
-        public void SetVertexCount(int count) { Array.Resize(ref positions, Math.Max(0, count)); }
         public void SetPosition(int index, Vector3 position)
         {
             if (index < 0 || index >= positions.Length) { Debug.LogError("LineRenderer.SetPosition index out of bounds"); return; }
