@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -10,26 +9,15 @@ public class ActorJobsTests : IDisposable
 {
     const float DT = 1f / 30;
 
-    static string TestsDir([CallerFilePath] string file = "") { return Path.GetDirectoryName(file); }
-
     // The scene in development mode (Boot.lua running), the test body copied into the output's
     // Resources, a fresh documents folder, a new battle.
-    static string docs;
-
     static ActorManager StartBattle()
     {
-        Engine.Reset();
-        docs = Path.Combine(Path.GetTempPath(), "j6a-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(docs);
-        Engine.SetPersistentDataPath(docs);
-        string res = Path.Combine(Application.dataPath, "Resources", "Actor");
-        Directory.CreateDirectory(res);
-        File.Copy(Path.Combine(TestsDir(), "Data", "Actor", "Soldier.prefab"), Path.Combine(res, "Soldier.prefab"), true);
-        BuildSetting.ReleaseMode = false;
+        TestEnv.FreshEngine("j6a");
+        TestEnv.CopyDir(Path.Combine(TestEnv.DataDir, "Actor"), Path.Combine(Application.dataPath, "Resources", "Actor"));
         GameMode.SetRecordMode(true);
         ActorManager.DEBUG_WRITE_BATTLE_RECORD = true;
-        Scene.Build();
-        Engine.Step(DT);
+        TestEnv.BuildDevScene(DT);
         ActorManager.Ins.ClearAll(); // actor ids are static
         ActorManager.Ins.EnterBattle();
         return ActorManager.Ins;
@@ -37,9 +25,8 @@ public class ActorJobsTests : IDisposable
 
     public void Dispose()
     {
-        BuildSetting.ReleaseMode = true;
         ActorManager.DEBUG_WRITE_BATTLE_RECORD = true;
-        Directory.Delete(docs, true);
+        TestEnv.Cleanup();
     }
 
     static object[] Lua(string code) { return LuaManager.Ins.DoString(code); }

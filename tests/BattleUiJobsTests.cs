@@ -2,42 +2,28 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using LuaInterface;
 using UnityEngine;
 using Xunit;
 
-public class BattleUiJobsTests
+public class BattleUiJobsTests : IDisposable
 {
     const float DT = 1f / 30;
-    static string data;
 
     // A fresh scene whose Resources are the game's plus tests/Data/BattleUi (actor, loot, icon, sounds).
-    static void Build([CallerFilePath] string here = "")
+    static void Build()
     {
         Engine.Reset();
-        if (data == null)
-        {
-            data = Path.Combine(Path.GetTempPath(), "j6c-" + Path.GetRandomFileName());
-            Copy(Path.Combine(AppContext.BaseDirectory, "Resources"), Path.Combine(data, "Resources"));
-            Copy(Path.Combine(Path.GetDirectoryName(here), "Data/BattleUi"), Path.Combine(data, "Resources"));
-        }
+        string data = TestEnv.GameData("j6c", "Resources");
+        TestEnv.CopyDir(Path.Combine(TestEnv.DataDir, "BattleUi"), Path.Combine(data, "Resources"));
         Engine.SetDataPath(data);
-        Engine.SetPersistentDataPath(Path.Combine(data, Path.GetRandomFileName()));
+        Engine.SetPersistentDataPath(Path.Combine(data, "Docs"));
         Scene.Build();
         UIRes.Ins.LoadResource();
         Engine.Step(DT);
     }
 
-    static void Copy(string from, string to)
-    {
-        foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-        {
-            string dst = Path.Combine(to, Path.GetRelativePath(from, f));
-            Directory.CreateDirectory(Path.GetDirectoryName(dst));
-            File.Copy(f, dst, true);
-        }
-    }
+    public void Dispose() { TestEnv.Cleanup(); }
 
     static void Run(float seconds)
     {

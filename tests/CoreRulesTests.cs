@@ -1,11 +1,14 @@
 // Rules the start-up and events rest on: versions, the patch chain, event dispatch, VFS packages.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Xunit;
 
-public class CoreRulesTests
+public class CoreRulesTests : IDisposable
 {
+    public void Dispose() { TestEnv.Cleanup(); }
+
     static VersionData V(string text)
     {
         VersionData vd = new VersionData();
@@ -95,10 +98,7 @@ public class CoreRulesTests
     [Fact]
     public void VfsPackagesAreReadByTheirRootFolder()
     {
-        string docs = Path.Combine(Path.GetTempPath(), "vfs-" + Path.GetRandomFileName());
-        Directory.CreateDirectory(docs);
-        UnityEngine.Engine.Reset();
-        UnityEngine.Engine.SetPersistentDataPath(docs);
+        string docs = TestEnv.FreshEngine("vfs");
         // the package the build packs from StreamingAssets/LuaScript, as the binary carries it
         File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Resources/BinaryData/LuaScript.bytes"), Path.Combine(docs, "LuaScript.vfs"));
 

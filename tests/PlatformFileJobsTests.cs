@@ -9,24 +9,9 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-public class PlatformFileJobsTests
+public class PlatformFileJobsTests : IDisposable
 {
-    static string TempDir(string name)
-    {
-        string dir = Path.Combine(Path.GetTempPath(), name + "-" + Path.GetRandomFileName());
-        Directory.CreateDirectory(dir);
-        return dir;
-    }
-
-    static void CopyDir(string from, string to)
-    {
-        foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-        {
-            string dst = Path.Combine(to, Path.GetRelativePath(from, f));
-            Directory.CreateDirectory(Path.GetDirectoryName(dst));
-            File.Copy(f, dst);
-        }
-    }
+    public void Dispose() { TestEnv.Cleanup(); }
 
     // The crash report server: collects the posts made to /crash (query string, url-decoded form).
     sealed class CrashServer : IDisposable
@@ -55,17 +40,6 @@ public class PlatformFileJobsTests
         }
 
         public void Dispose() { server.Dispose(); }
-    }
-
-    // A data folder like the build's, with the crash report settings pointing at the test server.
-    static string DataWithConfig(string crashUrl, int maxLength)
-    {
-        string data = TempDir("j7c-data");
-        CopyDir(Path.Combine(AppContext.BaseDirectory, "Resources"), Path.Combine(data, "Resources"));
-        CopyDir(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"), Path.Combine(data, "StreamingAssets"));
-        File.WriteAllText(Path.Combine(data, "Resources/BinaryData/Config/Config.xml"),
-            "<Config cdnUrl=\"" + crashUrl + "version.xml\" crashReportUrl=\"" + crashUrl + "crash\" crashMaxLength=\"" + maxLength + "\"/>");
-        return data;
     }
 
     // A new process starts with BugReport's static log writer and cache empty.
@@ -104,7 +78,8 @@ public class PlatformFileJobsTests
     {
         using (CrashServer server = new CrashServer())
         {
-            string data = DataWithConfig(server.url, 4096), docs = TempDir("j7c-docs");
+            string data = TestEnv.GameData("j7c-data", "Resources", "StreamingAssets"), docs = TestEnv.TempDir("j7c-docs");
+            TestEnv.WriteConfig(data, server.url);
             string log = Path.Combine(docs, "log.log");
             try
             {
@@ -134,8 +109,6 @@ public class PlatformFileJobsTests
                 BuildSetting.FirstRunCheckVersionUpdate = true;
                 Engine.Reset();
                 FreshCrashLog();
-                Directory.Delete(data, true);
-                Directory.Delete(docs, true);
             }
         }
     }
@@ -145,9 +118,7 @@ public class PlatformFileJobsTests
     {
         using (CrashServer server = new CrashServer())
         {
-            string docs = TempDir("j7c-docs");
-            Engine.Reset();
-            Engine.SetPersistentDataPath(docs);
+            string docs = TestEnv.FreshEngine("j7c-docs");
             FreshCrashLog();
             string url = GlobeVar.bugReportUrl;
             int max = GlobeVar.bugMaxLen;
@@ -168,12 +139,9 @@ public class PlatformFileJobsTests
     // Development start: Lua runs Boot.lua from StreamingAssets at once.
     static void StartDevGame()
     {
-        Engine.Reset();
-        Engine.SetPersistentDataPath(TempDir("j7c-docs"));
+        TestEnv.FreshEngine("j7c-docs");
         FreshCrashLog();
-        BuildSetting.ReleaseMode = false;
-        Scene.Build();
-        Frames(1);
+        TestEnv.BuildDevScene(1f / 30);
         AndroidSdk.Reset();
         LuaManager.Ins.DoString(@"got = {}
             for _, e in ipairs({ 'SDKBeforeLogin', 'SDKLogin', 'SDKLogout', 'SDKPayResult', 'SDKUpdateApp' }) do
@@ -220,7 +188,6 @@ public class PlatformFileJobsTests
     {
         SDKSender.SetSenderImpl(null);
         AndroidSdk.Reset();
-        BuildSetting.ReleaseMode = true;
         Engine.Reset();
     }
 
@@ -254,9 +221,7 @@ public class PlatformFileJobsTests
     [Fact]
     public void Job27_FilesAreZippedReadReleasedAndLoggedOnDisk()
     {
-        string docs = TempDir("j7c-docs");
-        Engine.Reset();
-        Engine.SetPersistentDataPath(docs);
+        string docs = TestEnv.FreshEngine("j7c-docs");
         string a = Path.Combine(docs, "a.xml"), b = Path.Combine(docs, "b.bin");
         File.WriteAllBytes(a, Encoding.UTF8.GetPreamble());
         File.AppendAllText(a, "<Floor id=\"7\"><Trans P=\"1,2,3\"/><Item><Trans/></Item></Floor>");
@@ -354,7 +319,7 @@ public class PlatformFileJobsTests
     [Fact]
     public void ZipEntriesOutsideTheRootAreSkipped()
     {
-        string dir = TempDir("j7c-zip"), root = Path.Combine(dir, "root"), zip = Path.Combine(dir, "evil.zip");
+        string dir = TestEnv.TempDir("j7c-zip"), root = Path.Combine(dir, "root"), zip = Path.Combine(dir, "evil.zip");
         using (ICSharpCode.SharpZipLib.Zip.ZipOutputStream zs = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(zip)))
         {
             foreach (string name in new[] { "../up.txt", "../root2/sib.txt", "in/../../up2.txt", "in/", "in/ok.txt", "in/../ok2.txt" })

@@ -2,29 +2,22 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
-public class SpellEffectJobsTests
+public class SpellEffectJobsTests : IDisposable
 {
     const float Dt = 0.0625f; // 1/16: sums of steps are exact
 
     // Fresh scene in development mode (Lua from StreamingAssets), the test prefabs under Resources/Fx, one frame run.
-    static void Start([CallerFilePath] string src = null)
+    static void Start()
     {
-        Engine.Reset();
-        string docs = Path.Combine(Path.GetTempPath(), "j6b-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(docs);
-        Engine.SetPersistentDataPath(docs);
-        string res = Path.Combine(Application.dataPath, "Resources", "Fx");
-        Directory.CreateDirectory(res);
-        foreach (string f in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(src), "Data", "Fx")))
-            File.Copy(f, Path.Combine(res, Path.GetFileName(f)), true);
-        BuildSetting.ReleaseMode = false;
-        Scene.Build();
-        Engine.Step(Dt);
+        TestEnv.FreshEngine("j6b");
+        TestEnv.CopyDir(Path.Combine(TestEnv.DataDir, "Fx"), Path.Combine(Application.dataPath, "Resources", "Fx"));
+        TestEnv.BuildDevScene(Dt);
     }
+
+    public void Dispose() { TestEnv.Cleanup(); }
 
     static object[] Lua(string code)
     {

@@ -43,8 +43,7 @@ public class StartupJobsTests : IDisposable
         public void Dispose() { server.Dispose(); }
     }
 
-    readonly string tmp = Path.Combine(Path.GetTempPath(), "j5-" + Guid.NewGuid().ToString("N"));
-    readonly string docs, data;
+    readonly string docs = TestEnv.TempDir("j5-docs"), data = TestEnv.GameData("j5-data", "Resources", "StreamingAssets");
     readonly Cdn cdn = new Cdn();
     readonly List<string> logs = new List<string>();
     readonly EventScope events = Eventer.Create();
@@ -53,17 +52,7 @@ public class StartupJobsTests : IDisposable
     public StartupJobsTests()
     {
         BuildSetting.ReleaseMode = true;
-        docs = Path.Combine(tmp, "docs");
-        data = Path.Combine(tmp, "data");
-        Directory.CreateDirectory(docs);
-        foreach (string dir in new[] { "Resources", "StreamingAssets" })
-            foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, dir), "*", SearchOption.AllDirectories))
-            {
-                string to = Path.Combine(data, Path.GetRelativePath(AppContext.BaseDirectory, f));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(f, to);
-            }
-        Write(Config("Config.xml"), "<Config cdnUrl=\"" + cdn.url + "version.xml\" crashReportUrl=\"" + cdn.url + "crash\" crashMaxLength=\"4096\"/>");
+        TestEnv.WriteConfig(data, cdn.url);
         Restart();
         onLog = (text, stack, type) => { lock (logs) logs.Add(text); };
         Engine.onLog += onLog;
@@ -75,13 +64,11 @@ public class StartupJobsTests : IDisposable
         Engine.onLog -= onLog;
         Engine.Reset();
         events.Destroy();
-        BuildSetting.ReleaseMode = true;
         cdn.Dispose();
-        try { Directory.Delete(tmp, true); } catch (IOException) { }
+        TestEnv.Cleanup();
     }
 
     string Config(string name) { return Path.Combine(data, "Resources", "BinaryData", "Config", name); }
-    static void Write(string path, string text) { Directory.CreateDirectory(Path.GetDirectoryName(path)); File.WriteAllText(path, text); }
     string Doc(string name) { return Path.Combine(docs, name); }
 
     // The version file and the patch list: (prev, next) pairs, each patch at <next>.zip.
@@ -184,10 +171,8 @@ public class StartupJobsTests : IDisposable
     [Fact]
     public void Job2_DevelopmentModeStartsAtOnceWithLuaFromStreamingAssets()
     {
-        BuildSetting.ReleaseMode = false;
         File.AppendAllText(Path.Combine(data, "StreamingAssets", "LuaScript", "Boot.lua"), "\ndevSource = 'streaming'\n");
-        Scene.Build();
-        Engine.Step(DT);
+        TestEnv.BuildDevScene(DT);
         Assert.Equal("streaming", Lua("devSource"));
         Assert.Empty(Directory.GetFileSystemEntries(docs));
         Assert.Equal(0, cdn.Hit("version.xml"));
@@ -238,7 +223,7 @@ public class StartupJobsTests : IDisposable
     [Fact]
     public void Job5_BadDataAndFailedReleaseAreNoticedByOnGUI()
     {
-        Write(Config("Version.xml"), "<Version bundleVersion=\"1.0\"/>");
+        File.WriteAllText(Config("Version.xml"), "<Version bundleVersion=\"1.0\"/>");
         Scene.Build();
         Until(() => false, 3);
         Assert.Equal("游戏数据异常，请重新安装游戏", GUI.lastLabel);
@@ -246,7 +231,7 @@ public class StartupJobsTests : IDisposable
         Assert.Equal(0, cdn.Hit("version.xml"));
 
         Restart();
-        Write(Config("Version.xml"), "<Version bundleVersion=\"1.0.0.0\"/>");
+        File.WriteAllText(Config("Version.xml"), "<Version bundleVersion=\"1.0.0.0\"/>");
         Directory.CreateDirectory(Doc("LuaScript.vfs")); // the release can't write the file
         Scene.Build();
         Until(() => false, 3);
@@ -285,9 +270,7 @@ public class StartupJobsTests : IDisposable
     [Fact]
     public void Job7_LuaTicksAtTheFixedStepAndGetsEventsAndPositionsAndGivesRates()
     {
-        BuildSetting.ReleaseMode = false;
-        Scene.Build();
-        Engine.Step(DT);
+        TestEnv.BuildDevScene(DT);
         double start = (double)Lua("tickCount");
         for (int i = 0; i < 10; i++) Engine.Step(DT);
         Assert.Equal(start + 10, (double)Lua("tickCount"));

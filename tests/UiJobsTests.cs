@@ -5,7 +5,7 @@ using LuaInterface;
 using UnityEngine;
 using Xunit;
 
-public class UiJobsTests
+public class UiJobsTests : IDisposable
 {
     const float DT = 1f / 30;
     LuaState lua;
@@ -16,14 +16,7 @@ public class UiJobsTests
     void Build()
     {
         Engine.Reset();
-        string data = Path.Combine(Path.GetTempPath(), "j7a-" + Path.GetRandomFileName());
-        string res = Path.Combine(AppContext.BaseDirectory, "Resources");
-        foreach (string f in Directory.GetFiles(res, "*", SearchOption.AllDirectories))
-        {
-            string dst = Path.Combine(data, "Resources", Path.GetRelativePath(res, f));
-            Directory.CreateDirectory(Path.GetDirectoryName(dst));
-            File.Copy(f, dst);
-        }
+        string data = TestEnv.GameData("j7a", "Resources");
         File.WriteAllText(Path.Combine(data, "Resources/UILayout/UIAtlas/Icons.prefab"), "<GameObject name=\"Icons\" layer=\"8\"><UISprite/></GameObject>");
         Engine.SetDataPath(data);
         Engine.SetPersistentDataPath(Path.Combine(data, "Docs"));
@@ -39,6 +32,8 @@ public class UiJobsTests
         Lua("UIHelper = luanet.import_type('UIHelper')");
         Set("panel", panel);
     }
+
+    public void Dispose() { TestEnv.Cleanup(); }
 
     object Lua(string code) { return lua.DoString(code, "ui"); }
     void Set(string global, object value) { ((LuaFunction)lua.DoString("return function(v) " + global + " = v end", "ui")[0]).Call(value); }

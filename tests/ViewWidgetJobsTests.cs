@@ -1,32 +1,21 @@
 // Jobs 23 (camera and view helpers) and 24 (UI widgets) on the scene and the stand-in UI, then the tab and radio group rules.
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 public class ViewWidgetJobsTests : IDisposable
 {
     const float DT = 1f / 32; // exact in float, so timed widgets land on their marks
-    string docs;
 
     // The scene in development mode (Boot.lua running) with a fresh documents folder.
     GameObject Build()
     {
-        Engine.Reset();
-        docs = Path.Combine(Path.GetTempPath(), "j7b-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(docs);
-        Engine.SetPersistentDataPath(docs);
-        BuildSetting.ReleaseMode = false;
-        Scene.Build();
-        Engine.Step(DT);
+        TestEnv.FreshEngine("j7b");
+        TestEnv.BuildDevScene(DT);
         return GameObject.Find("_ROOT/_UI_ROOT");
     }
 
-    public void Dispose()
-    {
-        BuildSetting.ReleaseMode = true;
-        if (docs != null) Directory.Delete(docs, true);
-    }
+    public void Dispose() { TestEnv.Cleanup(); }
 
     static void Steps(int n) { for (int i = 0; i < n; i++) Engine.Step(DT); }
 
