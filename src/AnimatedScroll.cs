@@ -33,7 +33,6 @@ public class AnimatedScroll : MonoBehaviour {
 	
 	void Start () {
 		widget=gameObject.GetComponent<UIWidget>();
-		_startTime=0;
 	}
 	void Update () {
 		UpdateScroll();

@@ -286,6 +286,7 @@ public class UITabSelectButton : UIWidgetContainer {
 	
 	public void SetState(State state, bool immediate)
 	{
+		if (!mInitDone) OnInit();
 		if (mSprite != null) {
 			switch (state) {
 			case State.Normal:

@@ -106,7 +106,7 @@ public class ActorJobsTests : IDisposable
         ctrl.SetWalkEnable(true);
         ctrl.SetRunSpeed(3);
         ctrl.SetRunAnimSpeed(1.5f);
-        ctrl.StartWalk(new Vector3(3, 0, 0));
+        Lua("luanet.import_type('ActorManager').Ins:GetActor(" + heroId + "):GetComponent('ActorControl'):StartWalk(luanet.import_type('UnityEngine.Vector3')(3, 0, 0))");
         Assert.Equal(1, anim.GetInteger("speed"));
         Assert.Equal(2f, anim.speed);
         Steps(15);

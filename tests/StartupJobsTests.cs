@@ -340,7 +340,7 @@ public class StartupJobsTests : IDisposable
         UnityEngine.Object hp = ResourceMgr.Load("UIAtlas/HP");
         Assert.Equal("HP", hp.name);
         Assert.Same(ResourceMgr.Load("Logic/Shared"), ResourceMgr.Load("Logic/Shared"));
-        GameObject copy = ResourceMgr.Ins.Instantiate("Logic/Only2");
+        GameObject copy = (GameObject)Lua("luanet.import_type('ResourceMgr').Ins:Instantiate('Logic/Only2')");
         Assert.Equal("Only2(Clone)", copy.name);
         Assert.Null(ResourceMgr.Ins.Instantiate("UIAtlas/HP"));
         ResourceMgr.CleanMemory(1);

@@ -165,6 +165,17 @@ public class ViewWidgetJobsTests : IDisposable
         Assert.Equal("off", tabGo.GetComponent<UISprite>().spriteName);
         Assert.Equal(Color.white, label.color);
         Assert.Equal(2, clicks);
+        // a tab set disabled before anything touched it, or enabled with its collider off, looks disabled
+        UITabSelectButton off = Button(ui, "Off", 400).AddComponent<UITabSelectButton>();
+        off.disabledSprite = "gray";
+        off.isEnabled = false;
+        Assert.Equal("gray", off.GetComponent<UISprite>().spriteName);
+        GameObject shut = Button(ui, "Shut", -400);
+        shut.collider.enabled = false;
+        shut.SetActive(false);
+        shut.AddComponent<UITabSelectButton>().disabledSprite = "gray";
+        shut.SetActive(true);
+        Assert.Equal("gray", shut.GetComponent<UISprite>().spriteName);
 
         // a multi-layer button shows one layer: normal, pressed while held, disabled when set so
         GameObject multi = Button(ui, "Multi", 200);
@@ -236,8 +247,7 @@ public class ViewWidgetJobsTests : IDisposable
         RollNumber roll = go.AddComponent<RollNumber>();
         GameObject loot = new GameObject("Loot");
         AnimatedScroll scroll = loot.AddComponent<AnimatedScroll>();
-        Engine.Step(DT);
-        // set from Lua as the game's scripts do
+        // set from Lua as the game's scripts do, in the frame the widgets are created
         LuaManager.Ins.GetLuaState().LoadString(@"local roll, scroll = ...
             roll.progressTotalTime = 1; roll.progressValue = 0.8; roll.rollNumTotalTime = 2; roll.rollNumValue = 100
             scroll.time = 1; scroll.yOffset = 100; scroll.springOffset = 10; scroll.playState = true", "widgets").Call(roll, scroll);

@@ -33,9 +33,12 @@ namespace LuaInterface
         public string AsString(object obj) { return inner.AsString(obj); }
         public bool IsTypeCompatible(Type type, object obj) { return inner.IsTypeCompatible(type, obj); }
 
+        // An imported type's statics include its base types' public statics, as in uLua.
         public DynValue Index(Script script, object obj, DynValue index, bool isDirectIndexing)
         {
-            return Wrap(Run(() => inner.Index(script, obj, index, isDirectIndexing)));
+            DynValue v = Wrap(Run(() => inner.Index(script, obj, index, isDirectIndexing)));
+            if (v != null || obj != null || Type.BaseType == null || index.String == "__new") return v;
+            return UserData.GetDescriptorForType(Type.BaseType, false).Index(script, null, index, isDirectIndexing);
         }
 
         public bool SetIndex(Script script, object obj, DynValue index, DynValue value, bool isDirectIndexing)

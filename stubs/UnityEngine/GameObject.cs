@@ -65,6 +65,15 @@ namespace UnityEngine
             foreach (Component c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
+        // By the name of its type or of a base type; null when there is none.
+        public Component GetComponent(string type)
+        {
+            foreach (Component c in components)
+                if (!c.destroyed)
+                    for (Type t = c.GetType(); t != null; t = t.BaseType)
+                        if (t.Name == type) return c;
+            return null;
+        }
         public T[] GetComponents<T>() where T : class
         {
             List<T> r = new List<T>();
