@@ -297,7 +297,7 @@ public class ActorControl : MonoBehaviour {
     void _syncNavAgentStatus() {
         if (agent != null) {
             if (_isNavAgentShouldEnable()) {
-                agent.speed = this.actorSpeed;
+                agent.speed = holdAndTurn ? 1f : this.actorSpeed;
                 agent.velocity = velocityBeforePause;
             } else {
                 velocityBeforePause = agent.velocity;
@@ -309,8 +309,9 @@ public class ActorControl : MonoBehaviour {
 
     public void SetWalkEnable(bool enable) {
         walkEnable = enable;
-		// Syncs before agent.enabled changes, since the sync needs the agent still enabled; agent
+		// The sync needs the agent enabled, so enabling comes before it and disabling after; agent
 		// must already be set by Init.
+		if (enable) agent.enabled = true;
 		_syncNavAgentStatus ();
         agent.enabled = enable;
     }

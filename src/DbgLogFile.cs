@@ -53,5 +53,6 @@ public static class DbgLogFile {
             return;
         }
         stream.Close();
+        stream = null;
     }
 }

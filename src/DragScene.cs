@@ -157,6 +157,7 @@ public class DragScene : MonoBehaviourX
 				if(UICamera.Raycast(t.position) == true)
 				{
 					offsetSpeed = 0;
+					isMoving = false;
 					return;
 				}
 				//这里判断屏幕滑动方向，计算速度

@@ -102,7 +102,9 @@ public class FxManager : MonoBehaviourX
         }
 
         // Load shedding: when fps is under MiniFpsSize and more than MaxFxSize effects are
-        // tracked, untagged effect prefabs are dropped. Tagged prefabs always play.
+        // alive, untagged effect prefabs are dropped. Tagged prefabs always play. Effects that
+        // destroyed themselves are dropped from the list first.
+        fxObjects.RemoveAll(fx => fx == null);
         if ((long)GameManager.fps < MiniFpsSize && fxObjects.Count > MaxFxSize && resObj.tag == "Untagged")
         {
             return null;
@@ -162,10 +164,11 @@ public class FxManager : MonoBehaviourX
         }
         else
         {
-            // Divides by the bind object's world scale so the effect's world size equals
-            // finalScale. Example: finalScale 3 on a bone with lossyScale.x 1.5 gives localScale
-            // 2. Only x is read, so non-uniform parents are not compensated per axis.
-            float parentScale = bindObject.transform.lossyScale.x;
+            // Divides by the parent's world scale (the bone, or the spell root) so the effect's
+            // world size equals finalScale. Example: finalScale 3 under a bone with lossyScale.x
+            // 1.5 gives localScale 2. Only x is read, so non-uniform parents are not compensated
+            // per axis.
+            float parentScale = resultObj.transform.parent.lossyScale.x;
             float actualScale = finalScale / parentScale;
             resultObj.transform.localScale = new Vector3(actualScale, actualScale, actualScale);
         }

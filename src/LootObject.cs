@@ -159,7 +159,7 @@ public class LootObject : MonoBehaviour
             speed.y += G * Time.deltaTime;
             // Landing is detected on the way down only. Snapping to the target height prevents any
             // overshoot.
-            if (transform.position.y <= targetPosition.y)
+            if (speed.y < 0 && transform.position.y <= targetPosition.y)
             {
                 Vector3 pos = transform.position;
                 pos.y = targetPosition.y;

@@ -395,77 +395,78 @@ public class ObjectTweenManager : MonoBehaviourX
 			if (type == TweenType.MoveTo)
 			{
 				TweenPosition temp = go.GetComponent<TweenPosition>();
-				// An existing TweenPosition is returned as it is; the new args and callback apply
-				// only when the component is added here.
+				// An existing TweenPosition (copied with the source object, or the move of a task
+				// joined by sequence id) takes the new args and callback and restarts, as an added
+				// one starts.
 				if (temp == null)
-				{
 					temp = go.AddComponent<TweenPosition>();
-					// Positions are world coordinates, which is why the scene-to-UI helpers
-					// convert into the UI camera's world space.
-					temp.worldSpace = true;
-					temp.from = args.vFrom;
-					temp.to = args.vTo;
-					temp.duration = args.duration;
-					// A template overrides args.duration; for example, args of 0.5 s with a 0.8 s
-					// template tween gives a 0.8 s run.
-					if (args.template != null)
-					{
-						temp.animationCurve = args.template.animationCurve;
-						temp.duration = args.template.duration;
-					}
-					if (args.callback != null)
-					{
-						// The anonymous delegate captures args, so the struct's callback is
-						// invoked when the tween's onFinished fires.
-						EventDelegate ed = new EventDelegate(delegate
-							{
-								args.callback();
-							});
-						EventDelegate.Add(temp.onFinished, ed);
-					}
+				// Positions are world coordinates, which is why the scene-to-UI helpers
+				// convert into the UI camera's world space.
+				temp.worldSpace = true;
+				temp.from = args.vFrom;
+				temp.to = args.vTo;
+				temp.duration = args.duration;
+				// A template overrides args.duration; for example, args of 0.5 s with a 0.8 s
+				// template tween gives a 0.8 s run.
+				if (args.template != null)
+				{
+					temp.animationCurve = args.template.animationCurve;
+					temp.duration = args.template.duration;
 				}
+				if (args.callback != null)
+				{
+					// The anonymous delegate captures args, so the struct's callback is
+					// invoked when the tween's onFinished fires.
+					EventDelegate ed = new EventDelegate(delegate
+						{
+							args.callback();
+						});
+					EventDelegate.Add(temp.onFinished, ed);
+				}
+				temp.ResetToBeginning();
+				temp.PlayForward();
 				return temp;
 			}
 			else if (type == TweenType.ScaleTo)
 			{
 				TweenScale temp = go.GetComponent<TweenScale>();
 				if (temp == null)
-				{
 					temp = go.AddComponent<TweenScale>();
-					temp.from = args.vFrom;
-					temp.to = args.vTo;
-					temp.duration = args.duration;
-					if (args.callback != null)
-					{
-						EventDelegate ed = new EventDelegate(
-							delegate
-							{
-								args.callback();
-							});
-						EventDelegate.Add(temp.onFinished, ed);
-					}
+				temp.from = args.vFrom;
+				temp.to = args.vTo;
+				temp.duration = args.duration;
+				if (args.callback != null)
+				{
+					EventDelegate ed = new EventDelegate(
+						delegate
+						{
+							args.callback();
+						});
+					EventDelegate.Add(temp.onFinished, ed);
 				}
+				temp.ResetToBeginning();
+				temp.PlayForward();
 				return temp;
 			}
 			else if (type == TweenType.AlphaTo)
 			{
 				TweenAlpha temp = go.GetComponent<TweenAlpha>();
 				if (temp == null)
-				{
 					temp = go.AddComponent<TweenAlpha>();
-					temp.from = args.fFrom;
-					temp.to = args.fTo;
-					temp.duration = args.duration;
-					if (args.callback != null)
-					{
-						EventDelegate ed = new EventDelegate(
-							delegate
-							{
-								args.callback();
-							});
-						EventDelegate.Add(temp.onFinished, ed);
-					}
+				temp.from = args.fFrom;
+				temp.to = args.fTo;
+				temp.duration = args.duration;
+				if (args.callback != null)
+				{
+					EventDelegate ed = new EventDelegate(
+						delegate
+						{
+							args.callback();
+						});
+					EventDelegate.Add(temp.onFinished, ed);
 				}
+				temp.ResetToBeginning();
+				temp.PlayForward();
 				return temp;
 			}
 			Debug.LogWarning("clone Object is null");
@@ -475,8 +476,9 @@ public class ObjectTweenManager : MonoBehaviourX
 
 	/// <summary>
 	/// Searches the active tasks from newest to oldest for one with the same seqId (other than -1)
-	/// and adds a MoveTo to it. That extra tween has no callback, so it does not change when the
-	/// task ends. If no task matches, a new FlyTask is built.
+	/// and adds a MoveTo to it. That tween adds no callback; on a task that already moves, it
+	/// restarts the task's move with the new positions, so the task ends when that move does. If
+	/// no task matches, a new FlyTask is built.
 	/// </summary>
 	private void AddPlayFlyAction(GameObject go, Vector3 from, Vector3 to, float duration, LuaFunction lua, int seqId, float delay, GameObject uit)
 	{

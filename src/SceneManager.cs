@@ -352,9 +352,9 @@ public class SceneManager : MonoBehaviourX
             // 只用sharedMaterial，不然Unity会自动创建新材料
             var sharedMaterial = render.sharedMaterial;
             Material originMaterial;
-            // Maps the frozen copy back to the original. Renderers that were never swapped are not
-            // found and are left untouched.
-            if (animatedMaterialsMap.TryGetValue(sharedMaterial, out originMaterial))
+            // Maps the frozen copy back to the original. Renderers that were never swapped, or
+            // have no material, are not found and are left untouched.
+            if (null != sharedMaterial && animatedMaterialsMap.TryGetValue(sharedMaterial, out originMaterial))
             {
                 render.sharedMaterial = originMaterial;
             }

@@ -22,9 +22,9 @@ public static class UIHelper
             string chartemp = str.Substring(index, 1);
             if (chartemp == "{")
             {
-                // This code relies on a closing brace following every "{". If none does, IndexOf
-                // returns -1, Substring gets a negative length and throws.
+                // A "{" with no closing brace after it takes the rest of the text.
                 int next = str.IndexOf("}", index);
+                if (next < 0) next = str.Length - 1;
                 chartemp = str.Substring(index, next - index + 1);
                 index = next + 1;
             }
@@ -94,16 +94,14 @@ public static class UIHelper
     {
         if (go != null)
         {
-            // The position comes from the first touch, not the pointer that raised the event.
-            // Input.GetTouch(0) throws when no touch is active, for example with mouse input in
-            // the editor.
+            // The position comes from the touch or mouse that raised the event.
             UIEventListener.Get(go).onPress = delegate(GameObject o, bool state)              
             {
                 float posX = 0f;
                 float posY = 0f;
-                Touch touch = Input.GetTouch(0);
-                posX = touch.position.x;
-                posY = touch.position.y;
+                Vector2 touch = UICamera.currentTouch.pos;
+                posX = touch.x;
+                posY = touch.y;
                 // Converts screen pixels to world space through the camera that handled the event,
                 // so Lua receives world x/y.
                 Vector3 nodeWorldPos = UICamera.currentCamera.ScreenToWorldPoint(new Vector3(posX, posY, 0f));
@@ -128,9 +126,9 @@ public static class UIHelper
                 float posX = 0f;
                 float posY = 0f;
 
-                Touch touch0 = Input.GetTouch(0);
-                posX = touch0.position.x;
-                posY = touch0.position.y;
+                Vector2 touch0 = UICamera.currentTouch.pos;
+                posX = touch0.x;
+                posY = touch0.y;
 
                 Vector3 nodeWorldPos = UICamera.currentCamera.ScreenToWorldPoint(new Vector3(posX, posY, 0f));
                 touch.Call(nodeWorldPos.x, nodeWorldPos.y);
@@ -464,14 +462,15 @@ public static class UIHelper
             return null;
         }
 
-        // The child is created before the UISprite check, so a prefab without one still leaves a
-        // child under the parent.
+        // The child is created before the UISprite check, so a prefab without one has its child
+        // destroyed again.
         GameObject task = NGUITools.AddChild(parent, go);
         UISprite sprite = task.GetComponent<UISprite>();
 
         if (sprite == null)
         {
             Debug.LogWarning("uiSprite not found");
+            GameObject.Destroy(task);
             return null;
         }
 
@@ -553,7 +552,7 @@ public static class UIHelper
             return null;
         }
         // The child is instantiated before the parent component check, so an early return there
-        // leaves it attached.
+        // destroys it again.
         GameObject go = NGUITools.AddChild(parent, spellButton);
         Vector2 parentSize = Vector2.zero;
 
@@ -563,6 +562,7 @@ public static class UIHelper
             if (panel == null)
             {
                 Debug.LogWarning("parent not found panel");
+                GameObject.Destroy(go);
                 return null;
             }
             parentSize = panel.GetViewSize();
@@ -573,6 +573,7 @@ public static class UIHelper
             if (widget == null)
             {
                 Debug.LogWarning("parent not found widget");
+                GameObject.Destroy(go);
                 return null;
             }
             parentSize = widget.localSize;

@@ -243,8 +243,8 @@ public class UITabSelectButton : UIWidgetContainer {
 		for (int i = 0; i < list.size; ++i)
 		{
 			UITabSelectButton toggle = list[i];
-			// Returns the first enabled tab in the group, whether it is selected or not.
-			if (toggle!=null && toggle.group == group && toggle.isEnabled) return toggle;
+			// Returns the group's selected tab, skipping disabled ones.
+			if (toggle!=null && toggle.group == group && toggle.isEnabled && toggle.isSelected) return toggle;
 		}
 		return null;
 	}
@@ -267,9 +267,9 @@ public class UITabSelectButton : UIWidgetContainer {
 	protected virtual void OnClick () {
 		if (isEnabled && UICamera.currentTouch != null) {
 			if (!mInitDone) OnInit();
-			// When canCancel is true, clicking a selected tab leaves it selected. Otherwise every
-			// click toggles it.
-			if (!canCancel || (canCancel && !isSelected))
+			// When canCancel is true, every click toggles the tab. Otherwise clicking a selected
+			// tab leaves it selected.
+			if (canCancel || !isSelected)
             {
                 isSelected = !isSelected;
             }

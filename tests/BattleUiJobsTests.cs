@@ -82,6 +82,17 @@ public class BattleUiJobsTests : IDisposable
         Run(2.1f);
         Assert.True(loot == null);
         Assert.Equal(0, GameObjectPointerMgr.Ins.transform.childCount);
+
+        // a landing spot 1 above the throw, as up a slope: the loot rises, then comes down onto it
+        SpellAction.LootDrop("Item_Sword", Color.white, 5, killer, source, "", "", "");
+        LootObject up = mgr.GetChild(mgr.childCount - 1).GetComponent<LootObject>();
+        Vector3 from = up.transform.position, to = up.GetTargetPosition() + Vector3.up;
+        up.StartDrop("Item_Sword", Color.white, 5, to, new Vector3((to.x - from.x) / 0.45f, (1 + 50 * 0.45f * 0.45f) / 0.45f, (to.z - from.z) / 0.45f), false, null, null, 0);
+        Run(0.1f);
+        Assert.False(up.stabled);
+        Run(0.5f);
+        Assert.True(up.stabled);
+        Assert.True((to - up.transform.position).magnitude < 0.7f);
     }
 
     [Fact]
@@ -157,6 +168,18 @@ public class BattleUiJobsTests : IDisposable
         Assert.Equal(0, mgr.childCount);
         Assert.Equal(Vector3.zero, icon.transform.localPosition);
         Assert.Equal(1f, icon.GetComponent<UITexture>().alpha);
+
+        // a source with its own TweenPosition still flies; a second fly of a sequence restarts the
+        // move, and the task ends when that move does
+        GameObject tweened = NGUITools.AddChild(icon.transform.parent.gameObject, icon);
+        tweened.AddComponent<TweenPosition>().enabled = false;
+        log = (LuaFunction)Lua("local go, plain, a, b = ...; local log = ''; local T = luanet.import_type('ObjectTweenManager')"
+            + "; T.PlayFly(go, a, b, 0.1, function() log = log .. 'own;' end)"
+            + "; T.PlayFly(plain, a, b, 0.6, function() log = log .. 'seq;' end, 7); T.PlayFly(plain, b, a, 0.15, nil, 7)"
+            + "; return function() return log end").Call(tweened, icon, a, b)[0];
+        Run(0.25f);
+        Assert.Equal("own;seq;", log.Call()[0]);
+        Assert.Equal(0, mgr.childCount);
     }
 
     static GameObject Body(int id)
@@ -187,6 +210,9 @@ public class BattleUiJobsTests : IDisposable
         Assert.False(scene.PlayCameraAnimation("Camera_None"));
         Assert.True(scene.PlayCameraAnimation("Camera_Skill") && scene.cameraGroup.GetComponent<Animation>().IsPlaying("Camera_Skill"));
 
+        GameObject fx = new GameObject("Fx"); // an effect whose renderer has no material
+        fx.tag = "EffectObject";
+        fx.AddComponent<MeshRenderer>();
         scene.BeginShade(hero);
         Assert.True(scene.shadeControl.gameObject.activeSelf);
         Assert.Equal(10, Body(hero).layer);
@@ -199,6 +225,7 @@ public class BattleUiJobsTests : IDisposable
         Assert.Equal(0, Body(hero).layer);
         Assert.False(Frozen(monster));
         Assert.Equal(1f, Body(monster).GetComponent<Animator>().speed);
+        Assert.Null(fx.GetComponent<SpellFrozenState>());
 
         scene.SetGfxQualityLevel(2);
         Assert.Equal(2, scene.GetGfxQualityLevel());

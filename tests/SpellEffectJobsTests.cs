@@ -160,6 +160,7 @@ public class SpellEffectJobsTests : IDisposable
         GameObject placed = SpellAction.PlayFx(hero, foe, "Fx/Spark", "p_hit", 0, 3, 0.8f, false, 1.5f);
         Assert.Same(SpellManager.Ins.transform, placed.transform.parent);
         Near(new Vector3(2f, 2f, 0f), placed.transform.position);
+        Assert.Equal(1.2f, placed.transform.lossyScale.x, 3);
         // type 2: the scale is set as is, not divided by the bone's
         GameObject unscaled = SpellAction.PlayFx(hero, foe, "Fx/Spark", "p_hit", 2, 3, 1, true);
         Assert.Equal(3f, unscaled.transform.localScale.x, 3);

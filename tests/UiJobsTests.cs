@@ -55,6 +55,12 @@ public class UiJobsTests : IDisposable
         Engine.Step(DT);
     }
 
+    static void Mouse(bool down, float x, float y)
+    {
+        Engine.SetMouse(new Vector3(640 + x, 360 + y, 0), down);
+        Engine.Step(DT);
+    }
+
     [Fact]
     public void LuaBuildsLabelsSpritesTexturesAndPrefabsUnderPanelsAndWidgets()
     {
@@ -124,10 +130,10 @@ UIHelper.Center(panel, spr, -100)");
         Build();
         Lua(@"t = {}; UIHelper.SplitRichText('a{b}c{12}{}', t); s = table.concat(t, '|')
 e = {'keep'}; UIHelper.SplitRichText('', e); kept = e[1]
-ok = pcall(UIHelper.SplitRichText, 'a{b', {})");
+u = {}; UIHelper.SplitRichText('a{b', u); open = table.concat(u, '|')");
         Assert.Equal("a|{b}|c|{12}|{}", Get("s"));
         Assert.Equal("keep", Get("kept"));
-        Assert.Equal(false, Get("ok")); // an unclosed brace is an error
+        Assert.Equal("a|{b", Get("open")); // an unclosed brace takes the rest
     }
 
     [Fact]
@@ -185,8 +191,10 @@ UIHelper.BindClickEvent(btn, function() add('click') end)");
         Touch(TouchPhase.Began, 210, -95);
         Touch(TouchPhase.Moved, 230, -90);
         Touch(TouchPhase.Ended, 230, -90);
-        // world point of the touch through the UI camera: 360 pixels a unit
-        Assert.Equal(string.Format("true {0:F4} {1:F4};drag 20 5;false {2:F4} {3:F4};click;", 850 / 360f - 640 / 360f, 265 / 360f - 1, 870 / 360f - 640 / 360f, 270 / 360f - 1),
+        Mouse(true, 210, -95);
+        Mouse(false, 210, -95);
+        // world point of the touch or mouse through the UI camera: 360 pixels a unit
+        Assert.Equal(string.Format("true {0:F4} {1:F4};drag 20 5;false {2:F4} {3:F4};click;true {0:F4} {1:F4};false {0:F4} {1:F4};click;", 850 / 360f - 640 / 360f, 265 / 360f - 1, 870 / 360f - 640 / 360f, 270 / 360f - 1),
             Get("log"));
     }
 
@@ -207,7 +215,9 @@ UIHelper.BindTapEvent(btn, add('tap'))");
         Touch(TouchPhase.Ended, 14, 18); // dragged too far for a tap
         Touch(TouchPhase.Began, 0, 0);
         Touch(TouchPhase.Ended, 0, 0);
-        Assert.Equal("touch -0.100 0.050;out;over;release;touch 0.000 0.000;release;tap;", Get("log"));
+        Mouse(true, -36, 18);
+        Mouse(false, -36, 18);
+        Assert.Equal("touch -0.100 0.050;out;over;release;touch 0.000 0.000;release;tap;touch -0.100 0.050;release;tap;", Get("log"));
         Assert.Single(((GameObject)Get("btn")).GetComponents<UIEventTrigger>());
     }
 

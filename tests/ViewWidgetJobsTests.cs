@@ -145,7 +145,7 @@ public class ViewWidgetJobsTests : IDisposable
     public void ButtonsSwapTheirLookOnClicksAndPresses()
     {
         GameObject ui = Build();
-        // a tab: a tap selects it (pressed sprite, label colour, its onClick with current set), a click deselects it
+        // a tab that can cancel: a tap selects it (pressed sprite, label colour, its onClick with current set), a click deselects it
         GameObject tabGo = Button(ui, "Tab");
         UILabel label = Child(tabGo, "Label").AddComponent<UILabel>();
         label.color = Color.white;
@@ -153,6 +153,7 @@ public class ViewWidgetJobsTests : IDisposable
         tab.pressedSprite = "on";
         tab.label = label.gameObject;
         tab.pressedColor = Color.yellow;
+        tab.canCancel = true;
         int clicks = 0;
         EventDelegate.Add(tab.onClick, () => { Assert.Same(tab, UITabSelectButton.current); clicks++; });
         Engine.Step(DT);
@@ -324,11 +325,14 @@ public class ViewWidgetJobsTests : IDisposable
         Tap(b.gameObject);
         Assert.False(a.isSelected);
         Assert.True(b.isSelected);
-        // canCancel: a second click leaves it selected
+        Assert.Same(b, UITabSelectButton.GetActiveTabSelectButton(1));
+        // canCancel: a second click deselects it; without it the tab stays selected
         UICamera.Click(b.gameObject);
-        Assert.True(b.isSelected);
+        Assert.False(b.isSelected);
+        UICamera.Click(b.gameObject);
         // group 0 tabs don't exclude each other
         UICamera.Click(free1.gameObject);
+        UICamera.Click(free2.gameObject);
         UICamera.Click(free2.gameObject);
         Assert.True(free1.isSelected && free2.isSelected);
         // a disabled tab (collider off) ignores clicks and is skipped as the group's active tab
