@@ -114,7 +114,7 @@ public class ActorControl : MonoBehaviour {
 	/// <summary>
 	/// Lerp factor from weaponCurrent to weaponOriginal; 1 means no easing is in progress.
 	/// </summary>
-	private float weaponAngle = 1f;
+	private float weaponAngle = DEFAULT_WEAPON_ANGLE;
 
 	/// <summary>
 	/// Filled once in Init, inactive children included, so renderers added later are not affected
@@ -130,7 +130,7 @@ public class ActorControl : MonoBehaviour {
 
 		if (null != weaponObject) {
 			actorBody = weaponObject;
-			weaponAngle = 1f;
+			weaponAngle = DEFAULT_WEAPON_ANGLE;
 		}
 
 		Vector3 targetPos = target.transform.position;
@@ -467,7 +467,7 @@ public class ActorControl : MonoBehaviour {
                 animatorCtl.SetLayerWeight(aimAnimatorLayer, Mathf.Clamp01((currentAngle - aimOrgAngle) / aimAddAngle));
             }
 			// Keeps the weapon from easing back while the actor is aiming.
-			weaponAngle = 1f;
+			weaponAngle = DEFAULT_WEAPON_ANGLE;
            
         }
 
@@ -479,10 +479,10 @@ public class ActorControl : MonoBehaviour {
             positionBindingLastPos = positionBindingObj.transform.position;
         }
 
-		if (weaponObject && weaponAngle != 1f) {
+		if (weaponObject && weaponAngle != DEFAULT_WEAPON_ANGLE) {
 			weaponAngle += 0.05f;
-			if (weaponAngle >= 1f) {
-				weaponAngle = 1f;
+			if (weaponAngle >= DEFAULT_WEAPON_ANGLE) {
+				weaponAngle = DEFAULT_WEAPON_ANGLE;
 			}
 
 			weaponObject.transform.localRotation = Quaternion.Lerp(weaponCurrent, weaponOriginal, weaponAngle);

@@ -129,7 +129,7 @@ public class ActorManager : MonoBehaviourX
         foreach (KeyValuePair<int, GameObject> item in actors)
         {
             ActorAttr attr = item.Value.GetComponent<ActorAttr>();
-            if (attr.camp == 1)
+            if (attr.camp == CampType.CT_PLAYER)
             {
                 ActorControl actorCtrl = item.Value.GetComponent<ActorControl>();
                 actorCtrl.LeaveBattleState();
@@ -208,7 +208,7 @@ public class ActorManager : MonoBehaviourX
 
         Vector3 posModify = new Vector3(x, y, z);
         NavMeshHit navHit;
-        if (NavMesh.SamplePosition(posModify, out navHit, 5, -1))
+        if (NavMesh.SamplePosition(posModify, out navHit, 5, NavMesh.AllAreas))
         {
             posModify = navHit.position;
         }
@@ -270,7 +270,7 @@ public class ActorManager : MonoBehaviourX
         }
         Vector3 posModify = new Vector3(x, y, z);
         NavMeshHit navHit;
-        if (NavMesh.SamplePosition(posModify, out navHit, 5, -1))
+        if (NavMesh.SamplePosition(posModify, out navHit, 5, NavMesh.AllAreas))
         {
             posModify.y = navHit.position.y + offsetY;
         }
@@ -386,7 +386,7 @@ public class ActorManager : MonoBehaviourX
         foreach (KeyValuePair<int, GameObject> item in actors)
         {
             ActorAttr attr = item.Value.GetComponent<ActorAttr>();
-            if (attr.camp != 1)
+            if (attr.camp != CampType.CT_PLAYER)
             {
                 continue;
             }
@@ -411,7 +411,7 @@ public class ActorManager : MonoBehaviourX
         foreach (KeyValuePair<int, GameObject> item in actors)
         {
             ActorAttr attr = item.Value.GetComponent<ActorAttr>();
-            if (attr.camp != 1)
+            if (attr.camp != CampType.CT_PLAYER)
             {
                 continue;
             }

@@ -42,29 +42,29 @@ public class AutoPatchServer : MonoBehaviourX
             }
 
             object[] args = new object[] { url };
-            int errType = 1;
+            int errType = DownloadState.DS_DOWNLOADING;
             DownloadManager.Ins.Download(url, (error, _url, www) =>
             {
                 errType = PatchFileUpdate.PatchFileDownload(error, _url, www);
             });
             //patch包下载中
-            while (errType == 1)
+            while (errType == DownloadState.DS_DOWNLOADING)
             {
                 yield return null;
             }
             switch (errType)
             {
-                case 0:
+                case DownloadState.DS_OK:
                     Debug.Log((string.Format("补丁包下载成功: {0}", url)));
                     Eventer.Fire("DownloadingFileDone", args);
                     taskCallback(true);
                     break;
-                case -2:
+                case DownloadState.DS_WRITE_FILE_FAIL:
                     Debug.LogError((string.Format("补丁包写入失败: {0}", url)));
                     Eventer.Fire("DownloadFileWriteError", args);
                     taskCallback(false);
                     break;
-                case -1:
+                case DownloadState.DS_DOWNLOAD_FAIL:
                     Debug.LogError((string.Format("补丁包下载失败: {0}", url)));
                     yield return new WaitForSeconds(2);
                     Debug.LogError((string.Format("Download Again: {0}", url)));

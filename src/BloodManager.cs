@@ -104,7 +104,7 @@ public class BloodManager : MonoBehaviourX
 				GameObject newgo = GameObject.Instantiate(bloodTemplate) as GameObject;
 				newgo.transform.parent = this.transform;
 				go = newgo ;
-				go.layer = 8;
+				go.layer = (int)LAYER_ID.UI;
 				go.transform.localScale = Vector3.one;
 			}
 			BloodUp bloodAi = go.GetComponent<BloodUp>() ;

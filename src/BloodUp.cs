@@ -148,7 +148,7 @@ public class BloodUp : MonoBehaviour {
 		}
 		ActorAttr attr = _obj.GetComponent<ActorAttr> ();
 		// Layer 8 is taken as the NGUI layer, and the same layer is used by GameObjectPointer.
-		uicamera =  NGUITools.FindCameraForLayer(8);
+		uicamera =  NGUITools.FindCameraForLayer((int)LAYER_ID.UI);
 		Vector3 orgPos = _obj.transform.position;
 		// The anchor is captured once above the hp bar, so the number stays where the actor was
 		// and does not follow it if it moves.

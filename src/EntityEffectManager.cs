@@ -41,7 +41,7 @@ public class EntityEffectManager : MonoBehaviourX
 				EntityEffectTaskBase battleEffectTaskBase = entityEffectTasks[j];
 				if( null!=battleEffectTaskBase.effect )
 				{
-					GameObjectHelper.ChangeFxLayer(battleEffectTaskBase.effect, 0);
+					GameObjectHelper.ChangeFxLayer(battleEffectTaskBase.effect, (int)LAYER_ID.Default);
 				}
 			}
 		}
@@ -321,7 +321,7 @@ public class EntityFlyEffectTask : EntityEffectTaskBase
 			// Snaps the position to the nearest NavMesh point within 5 units, then adds the
 			// requested y back as a height above the ground. If nothing is found, the raw position
 			// is used.
-			if (NavMesh.SamplePosition(targetPosition, out hit, 5.0f, -1))
+			if (NavMesh.SamplePosition(targetPosition, out hit, 5.0f, NavMesh.AllAreas))
 			{
 				targetPos = hit.position;
                 targetPos.y += targetPosition.y;

@@ -47,7 +47,7 @@ public class FxManager : MonoBehaviourX
 
                 if (effObj != null)
                 {
-                    GameObjectHelper.ChangeFxLayer(effObj, 0);
+                    GameObjectHelper.ChangeFxLayer(effObj, (int)LAYER_ID.Default);
                 }
             }
         }
@@ -129,7 +129,7 @@ public class FxManager : MonoBehaviourX
 
         // The effect takes the target's layer, or the caster's when the target is on layer 0, so
         // it renders with the actor it belongs to.
-        if (targetObject.layer != 0)
+        if (targetObject.layer != (int)LAYER_ID.Default)
         {
             GameObjectHelper.ChangeFxLayer(resultObj, targetObject.layer);
         }
@@ -140,7 +140,7 @@ public class FxManager : MonoBehaviourX
 
         // attachType 1 follows the bone. Any other value spawns under the spell root at the bone's
         // current pose and stays put.
-        if (attachType == 1)
+        if (attachType == SpellEffectAttachType.SEAT_BODY)
         {
             resultObj.transform.parent = bindObject.transform;
             resultObj.transform.localPosition = Vector3.zero;
@@ -158,7 +158,7 @@ public class FxManager : MonoBehaviourX
         float finalScale = useScale ? mixedFxScale * externalScale : bodyScale * externalScale;
         GameObjectHelper.SetParticleScale(resultObj, finalScale);
 
-        if (attachType == 2)
+        if (attachType == SpellEffectAttachType.SEAT_SCENE)
         {
             resultObj.transform.localScale = new Vector3(finalScale, finalScale, finalScale);
         }

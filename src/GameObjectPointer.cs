@@ -87,7 +87,7 @@ public class GameObjectPointer : MonoBehaviour {
         }
 
         //获取NGUI层级摄像机
-        uicamera = NGUITools.FindCameraForLayer(8);
+        uicamera = NGUITools.FindCameraForLayer((int)LAYER_ID.UI);
         // Activates the object so that Update keeps it in place every frame.
         this.gameObject.SetActive(true);
         //世界指针屏幕缩放值

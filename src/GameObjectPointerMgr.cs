@@ -49,8 +49,7 @@ public class GameObjectPointerMgr : MonoBehaviourX
 
         GameObject obj = GameObject.Instantiate(pointerObject) as GameObject;
         obj.transform.parent = transform;
-        // Layer 8 is the UI layer, as the trailing comment states.
-        obj.layer = 8; //UI
+        obj.layer = (int)LAYER_ID.UI;
         obj.transform.localScale = Vector3.one;
 
         GameObjectPointer pointer = obj.GetComponent<GameObjectPointer>();
@@ -73,7 +72,7 @@ public class GameObjectPointerMgr : MonoBehaviourX
         }
 
         pointerObject.transform.parent = transform;
-        pointerObject.layer = 8; //UI
+        pointerObject.layer = (int)LAYER_ID.UI;
         pointerObject.transform.localScale = Vector3.one;
 
         pointer.PointObject(targetObject, offsetX, offsetY);

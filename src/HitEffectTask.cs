@@ -451,7 +451,7 @@ public class HitBackTask : HitEffectTask
         NavMeshHit hit;
         // Snaps to the nearest NavMesh point within 5 units. If there is none, the actor stays
         // where it was this frame.
-        if (NavMesh.SamplePosition(newPos, out hit, 5.0f, -1))
+        if (NavMesh.SamplePosition(newPos, out hit, 5.0f, NavMesh.AllAreas))
         {
             target.transform.position = hit.position;
         }
@@ -561,7 +561,7 @@ public class BlinkTask : HitEffectTask
         {
             Vector3 pos = GetTargetPosition() - forward * radius;
             NavMeshHit hit;
-            if (NavMesh.SamplePosition(pos, out hit, 5.0f, -1))
+            if (NavMesh.SamplePosition(pos, out hit, 5.0f, NavMesh.AllAreas))
             {
                 source.transform.position = hit.position;
             }
@@ -572,7 +572,7 @@ public class BlinkTask : HitEffectTask
         Vector3 offset = dirToTarget * distance * dt / remainTime;
         Vector3 newPos = source.transform.position + offset;
         NavMeshHit hit2;
-        if (NavMesh.SamplePosition(newPos, out hit2, 5.0f, -1))
+        if (NavMesh.SamplePosition(newPos, out hit2, 5.0f, NavMesh.AllAreas))
         {
             source.transform.position = hit2.position;
         }

@@ -156,7 +156,7 @@ public class LootDropMgr : MonoBehaviourX
         }
         NavMeshHit hit;
         // Snaps the target onto the NavMesh within 5 units; if that fails, the raw target is kept.
-        if(NavMesh.SamplePosition(targetPos, out hit, 5, -1))
+        if(NavMesh.SamplePosition(targetPos, out hit, 5, NavMesh.AllAreas))
         {
             targetPos = hit.position;
         }

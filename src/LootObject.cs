@@ -154,9 +154,8 @@ public class LootObject : MonoBehaviour
     {
         if (!stabled)
         {
-            float G = -100.0f;
             transform.position += Time.deltaTime * speed;
-            speed.y += G * Time.deltaTime;
+            speed.y += LootDropMgr.G * Time.deltaTime;
             // Landing is detected on the way down only. Snapping to the target height prevents any
             // overshoot.
             if (speed.y < 0 && transform.position.y <= targetPosition.y)

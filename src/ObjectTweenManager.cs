@@ -337,7 +337,7 @@ public class ObjectTweenManager : MonoBehaviourX
 		{
 			return;
 		}
-		Camera uiCamera = NGUITools.FindCameraForLayer(8);
+		Camera uiCamera = NGUITools.FindCameraForLayer((int)LAYER_ID.UI);
 		if (uiCamera == null)
 		{
 			return;
@@ -358,7 +358,7 @@ public class ObjectTweenManager : MonoBehaviourX
 		{
 			return;
 		}
-		Camera uiCamera = NGUITools.FindCameraForLayer(8);
+		Camera uiCamera = NGUITools.FindCameraForLayer((int)LAYER_ID.UI);
 		if (uiCamera == null)
 		{
 			return;

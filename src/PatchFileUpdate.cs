@@ -95,12 +95,12 @@ public static class PatchFileUpdate
         int ret = 0;
         if (error != null)
         {
-            ret = -1;
+            ret = DownloadState.DS_DOWNLOAD_FAIL;
             Debug.LogError(string.Format("Download Fail: {0}, {1}", url, error));
         }
         else
         {
-            ret = 0;
+            ret = DownloadState.DS_OK;
             BaseHelper.MakDirValid(DirDefine.PATCH_DL_CACHE);
             string filepath = CombineLocalPatchFilepath(url);
             BaseHelper.ForceDeleteFile(filepath);

@@ -373,7 +373,7 @@ public class SceneManager : MonoBehaviourX
         foreach (GameObject logicObj in actorLogicArr)
         {
             // Layer 10 is the spotlight layer set by the shade, and those actors keep playing.
-            if (logicObj.layer == 10)
+            if (logicObj.layer == (int)LAYER_ID.Shade)
             {
                 // Shade的单位不需要停止表演
                 continue;
@@ -385,7 +385,7 @@ public class SceneManager : MonoBehaviourX
 
         foreach (GameObject bodyObj in actorBodyArr)
         {
-            if (bodyObj.layer == 10)
+            if (bodyObj.layer == (int)LAYER_ID.Shade)
             {
                 // Shade的单位不需要停止表演
                 continue;
@@ -397,7 +397,7 @@ public class SceneManager : MonoBehaviourX
 
         foreach (GameObject effObj in effectArr)
         {
-            if (!effObj.activeSelf || effObj.layer == 10)
+            if (!effObj.activeSelf || effObj.layer == (int)LAYER_ID.Shade)
             {
                 continue;
             }

@@ -626,7 +626,7 @@ public static class UIHelper
     public static void SetUICameraVisible(bool visible)
     {
         // This looks for the camera that renders layer 8. If there is none, nothing happens.
-        Camera cam = NGUITools.FindCameraForLayer(8);
+        Camera cam = NGUITools.FindCameraForLayer((int)LAYER_ID.UI);
         if (cam == null)
         {
             return;
