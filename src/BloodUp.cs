@@ -124,8 +124,7 @@ public class BloodUp : MonoBehaviour {
 		float f = UnityEngine.Random.Range(0.95f, 1.05f);
 		// For example, 200 becomes somewhere from 190 to 210. Max keeps the result at least 1.
 		int round = (int)Mathf.Round (n*f);
-		s = Mathf.Max(1, round).ToString();
-		return s;
+		return Mathf.Max(1, round).ToString();
 	}		
 	
 	/// <summary>

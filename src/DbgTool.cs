@@ -7,7 +7,6 @@ public class DbgTool
     /// Returns DateTime ticks (100 ns each), not milliseconds; 10,000 ticks make one millisecond.
     /// </summary>
     public static long Millisecond() {
-        long ms = DateTime.Now.Ticks;
-        return ms;
+        return DateTime.Now.Ticks;
     }
 }

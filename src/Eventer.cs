@@ -34,11 +34,8 @@ public class Eventer
 			int count = delegates.events.Count;
 			for (int i = 0; i < count; ++i)
 			{
-				var val = delegates.events[i];
-				// Each entry is cast to CALLBACK and invoked with the same args array, so all
-				// handlers share it.
-				CALLBACK c = val as CALLBACK;
-				c.Invoke(args);
+				// Each handler is invoked with the same args array, so all handlers share it.
+				delegates.events[i].Invoke(args);
 			}
             delegates.Leave();
 		}

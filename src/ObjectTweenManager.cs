@@ -490,7 +490,7 @@ public class ObjectTweenManager : MonoBehaviourX
 		int cnt = this.task.Count;
 		for (int i = cnt - 1; i >= 0; i--)
 		{
-			Task ta = this.task[i] as Task;
+			Task ta = this.task[i];
 			if (seqId != -1 && ta.seqId == seqId)
 			{
 				TweenArgs args = new TweenArgs();
@@ -536,7 +536,7 @@ public class ObjectTweenManager : MonoBehaviourX
 		int cnt = this.task.Count;
 		for (int i = cnt - 1; i >= 0; i--)
 		{
-			Task ta = this.task[i] as Task;
+			Task ta = this.task[i];
 			if (seqId != -1 && ta.seqId == seqId)
 			{
 				TweenArgs args = new TweenArgs();
@@ -578,7 +578,7 @@ public class ObjectTweenManager : MonoBehaviourX
 		int cnt = this.task.Count;
 		for (int i = cnt - 1; i >= 0; i--)
 		{
-			Task ta = this.task[i] as Task;
+			Task ta = this.task[i];
 			if (seqId != -1 && ta.seqId == seqId)
 			{
 				TweenArgs args = new TweenArgs();
@@ -630,7 +630,7 @@ public class ObjectTweenManager : MonoBehaviourX
 		int cnt = waitList.Count;
 		for (int i = cnt - 1; i >= 0; i--)
 		{
-			Task task = waitList[i] as Task;
+			Task task = waitList[i];
 			if (currentTime >= task.delay)
 			{
 				// A task promoted here is polled by the second loop in the same frame.
@@ -643,7 +643,7 @@ public class ObjectTweenManager : MonoBehaviourX
 		cnt = task.Count;
 		for (int i = cnt - 1; i >= 0; i--)
 		{
-			Task task = this.task[i] as Task;
+			Task task = this.task[i];
 			// A task whose Update returns false gets Leave and is removed in the same pass.
 			if (!task.Update())
 			{

@@ -112,12 +112,12 @@ public static class PatchFileUpdate
                 FileInfo info = new FileInfo(filepath);
                 if (www.bytes.Length != info.Length)
                 {
-                    ret = (int)DownloadState.DS_WRITE_FILE_FAIL;
+                    ret = DownloadState.DS_WRITE_FILE_FAIL;
                 }
             }
             catch (Exception)
             {
-                ret = (int)DownloadState.DS_WRITE_FILE_FAIL;
+                ret = DownloadState.DS_WRITE_FILE_FAIL;
             }
             GameLog.Procedure(string.Format("Download Finish: {0}", url));
         }

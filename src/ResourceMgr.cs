@@ -227,7 +227,7 @@ public class ResourceMgr : Singleton<ResourceMgr>
 		if (obj == null) 
 			return;
 
-		UnityEngine.Object go = (UnityEngine.Object)GameObject.Instantiate (obj);
+		UnityEngine.Object go = GameObject.Instantiate (obj);
 		if(go)
 			GameObject.Destroy(go);
 	}

@@ -204,7 +204,7 @@ public class SceneManager : MonoBehaviourX
         {
             if (null == frozen)
             {
-                frozen = obj.AddComponent<SpellFrozenState>() as SpellFrozenState;
+                frozen = obj.AddComponent<SpellFrozenState>();
                 Animator anim = obj.GetComponent<Animator>();
 
                 if (null != anim)
@@ -296,7 +296,7 @@ public class SceneManager : MonoBehaviourX
 
         if (null == frozen)
         {
-            frozen = obj.AddComponent<SpellFrozenState>() as SpellFrozenState;
+            frozen = obj.AddComponent<SpellFrozenState>();
 
             foreach (ParticleSystem particle in obj.GetComponentsInChildren<ParticleSystem>())
             {

@@ -264,9 +264,7 @@ public static class VfsHelper
         }
 
 		string fullPath = string.Format("BinaryData/{0}", path);
-        var asset = Resources.Load(fullPath) as TextAsset;
-
-        return asset;
+        return Resources.Load(fullPath) as TextAsset;
     }
 
     /// <summary>
