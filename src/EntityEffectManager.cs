@@ -502,15 +502,15 @@ public class EntityFlyPathEffectTask : EntityEffectTaskBase
             current.SectionLength = (next.GetPosition() - current.GetPosition()).magnitude;
             totalLength += current.SectionLength;
         }
-        float conveniencePoint = 0;
+        float sectionOffset = 0;
         for (int i = 0; i < nodes.Count - 1; i++)
         {
             FlyPathNode current = pathNodes[i];
             // Time is shared by distance. For example, sections of 3 and 1 units get durations of
             // 0.75 and 0.25, with offsets 0 and 0.75. A total length of zero makes these NaN.
             float sectionDuration = current.SectionLength / totalLength;
-            current.SetTimeline(conveniencePoint, sectionDuration);
-            conveniencePoint += sectionDuration;
+            current.SetTimeline(sectionOffset, sectionDuration);
+            sectionOffset += sectionDuration;
         }
         currentPathNode = pathNodes[0];
         nextPathNode = pathNodes[1];

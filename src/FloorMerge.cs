@@ -26,10 +26,10 @@ public static class FloorMerge
         {
             return;
         }
-        int bb = floorObj.transform.childCount;
+        int childCount = floorObj.transform.childCount;
         // Goes backwards over the children. Destroy is deferred until the end of the frame, so the
         // later FindChildByName still runs while they exist.
-        for (int j = bb - 1; j >= 0; j--)
+        for (int j = childCount - 1; j >= 0; j--)
         {
             GameObject sceneNode = floorObj.transform.GetChild(j).gameObject;
             if (sceneNode.name != RootName)

@@ -3,10 +3,10 @@ using UnityEngine;
 public class GameManager : MonoBehaviourX
 {
     
-    public static uint gameFrame { get { return _gameFame; } }
+    public static uint gameFrame { get { return _gameFrame; } }
     public static uint fps { get { return _fps; } }
     
-    static uint _gameFame = 0;
+    static uint _gameFrame = 0;
     static uint _fpsCount = 0;
     static float _lastTime = 0;
     static uint _fps = 0;
@@ -105,7 +105,7 @@ public class GameManager : MonoBehaviourX
 
     void Update()
     {
-        _gameFame++;
+        _gameFrame++;
         _fpsCount++;
         if (Time.realtimeSinceStartup > _lastTime + 1.0f)
         {

@@ -94,8 +94,8 @@ public class LootDropMgr : MonoBehaviourX
             return;
         }
         // 挂点设置
-        GameObject srcPoint = source;
-        // srcPoint stays the root so ActorControl is read from the actor, while src may be the
+        GameObject srcRoot = source;
+        // srcRoot stays the root so ActorControl is read from the actor, while src may be the
         // named child used as the spawn point.
         GameObject src = source;
         if (sourcePoint.Length > 0)
@@ -128,7 +128,7 @@ public class LootDropMgr : MonoBehaviourX
         Vector3 basepos = src.transform.position;
         lootObj.transform.position = basepos;
 
-        ActorControl ac = srcPoint.GetComponent<ActorControl>();
+        ActorControl ac = srcRoot.GetComponent<ActorControl>();
         float dropRadius = 1;
         if(null != ac)
         {
@@ -163,9 +163,9 @@ public class LootDropMgr : MonoBehaviourX
 
         lootObj.transform.LookAt(new Vector3(targetPos.x, basepos.y, targetPos.z));
 
-        // angle is a random time jitter of ±0.1 s. Its sign also picks whether the loot spins.
-        float angle = UnityEngine.Random.Range(-0.1f, 0.1f);
-        float fixedTime = 0.45f + angle;
+        // timeJitter is a random time jitter of ±0.1 s. Its sign also picks whether the loot spins.
+        float timeJitter = UnityEngine.Random.Range(-0.1f, 0.1f);
+        float fixedTime = 0.45f + timeJitter;
         float baseSpeedY = 0;
         Vector3 totalOffset = targetPos - basepos;
 
@@ -185,14 +185,14 @@ public class LootDropMgr : MonoBehaviourX
 
         // childCount is passed as the sequence, so later drops get their icon drawn at a lower
         // depth.
-        loot.StartDrop(iconResource, qualityColor, stayPending, targetPos, offsetSpeed, angle > 0, objectNode, fxNode, transform.childCount);
+        loot.StartDrop(iconResource, qualityColor, stayPending, targetPos, offsetSpeed, timeJitter > 0, objectNode, fxNode, transform.childCount);
         GameObjectHelper.ChangeLayer(lootObj, shaded ? (int)LAYER_ID.Shade : (int)LAYER_ID.Default);
         lootObj.SetActive(true);
     }
 
     bool isTargetPositionTooClose(Vector3 targetPos, LootObject selfObject)
     {
-        Vector2 traget2D = new Vector2(targetPos.x, targetPos.z);
+        Vector2 target2D = new Vector2(targetPos.x, targetPos.z);
         LootObject[] lootObjs = GetComponentsInChildren<LootObject>();
         for(int i = 0; i < lootObjs.Length; ++i)
         {
@@ -202,7 +202,7 @@ public class LootDropMgr : MonoBehaviourX
                 Vector2 other2D = new Vector2(otherPos.x, otherPos.z);
                 // Measured on the XZ plane against the landing targets of other loot; 2·2 means a
                 // minimum gap of 2 units.
-                if ((other2D - traget2D).sqrMagnitude < 2 * 2)
+                if ((other2D - target2D).sqrMagnitude < 2 * 2)
                     return true;
             }
         }

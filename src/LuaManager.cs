@@ -34,9 +34,9 @@ public class LuaManager : Singleton<LuaManager>
         string scriptPath = LUA_SCRIPT_ROOT + filename;
         // Non-release builds read plain text from StreamingAssets. Release builds read bytes
         // through the VFS.
-        bool usePak = !BuildSetting.ReleaseMode;
+        bool useStreamingAssets = !BuildSetting.ReleaseMode;
 
-        if (usePak)
+        if (useStreamingAssets)
         {
             string str = BaseHelper.ReadStreamingAssetText(scriptPath);
 
@@ -64,9 +64,9 @@ public class LuaManager : Singleton<LuaManager>
         string scriptPath = LUA_SCRIPT_ROOT + filename;
         // Only the file name is used as the chunk name in Lua error messages.
         string fname = System.IO.Path.GetFileName(filename);
-        bool useVfs = !BuildSetting.ReleaseMode;
+        bool useStreamingAssets = !BuildSetting.ReleaseMode;
 
-        if (useVfs)
+        if (useStreamingAssets)
         {
             string str = BaseHelper.ReadStreamingAssetText(scriptPath);
             if (str != null)

@@ -146,9 +146,9 @@ public class ObjectTweenManager : MonoBehaviourX
 		/// </summary>
 		public override void AddAction(TweenType type, TweenArgs tArgs)
 		{
-			UITweener tier = ObjectTweenManager.instance.AddTween(clone, type, tArgs);
-			if (tier != null)
-				actionList.Add(tier);
+			UITweener tweener = ObjectTweenManager.instance.AddTween(clone, type, tArgs);
+			if (tweener != null)
+				actionList.Add(tweener);
 		}
 
 		public override bool Update()
@@ -209,9 +209,9 @@ public class ObjectTweenManager : MonoBehaviourX
 
 		public override void AddAction(TweenType type, TweenArgs tArgs)
 		{
-			UITweener tier = ObjectTweenManager.instance.AddTween(clone, type, tArgs);
-			if (tier != null)
-				actionList.Add(tier);
+			UITweener tweener = ObjectTweenManager.instance.AddTween(clone, type, tArgs);
+			if (tweener != null)
+				actionList.Add(tweener);
 		}
 
 		public override bool Update()
@@ -268,9 +268,9 @@ public class ObjectTweenManager : MonoBehaviourX
 
 		public override void AddAction(TweenType type, TweenArgs tArgs)
 		{
-			UITweener tier = ObjectTweenManager.instance.AddTween(clone, type, tArgs);
-			if (tier != null)
-				actionList.Add(tier);
+			UITweener tweener = ObjectTweenManager.instance.AddTween(clone, type, tArgs);
+			if (tweener != null)
+				actionList.Add(tweener);
 		}
 
 		public override bool Update()

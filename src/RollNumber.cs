@@ -50,7 +50,7 @@ public class RollNumber : MonoBehaviour {
 		}
 		if(_progressTotalTime==0f) return;
 		
-		float lerp=0;
+		float elapsed=0;
 		
 		// When time runs out, the exact target is written and both fields are reset to zero, so
 		// later frames return early.
@@ -59,8 +59,8 @@ public class RollNumber : MonoBehaviour {
 			_progressValue=0f;
 			_progressTotalTime=0f;
 		}else{
-			lerp=Time.time-_startTime;
-			float scale=lerp/_progressTotalTime;
+			elapsed=Time.time-_startTime;
+			float scale=elapsed/_progressTotalTime;
 			slider.value=_progressValue*scale;
 		}
 	}
@@ -72,15 +72,15 @@ public class RollNumber : MonoBehaviour {
 		}
 		if(_rollNumTotalTime==0f) return;
 		
-		float lerp=0;
+		float elapsed=0;
 		
 		if(_numStartTime+_rollNumTotalTime<=Time.time){
 			label.text=Mathf.Floor(_rollNumValue).ToString();
 			_rollNumValue=0f;
 			_rollNumTotalTime=0f;
 		}else{
-			lerp=Time.time-_numStartTime;
-			float scale=lerp/_rollNumTotalTime;
+			elapsed=Time.time-_numStartTime;
+			float scale=elapsed/_rollNumTotalTime;
 			// For example, a value of 100 over 2 s shows floor(100 * 0.5 / 2) = 25 after half a
 			// second.
 			label.text=Mathf.Floor(_rollNumValue*scale).ToString();

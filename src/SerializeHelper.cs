@@ -30,11 +30,11 @@ public static class SerializeHelper
             return;
         }
 
-		foreach (SecurityElement first in node.Children) 
+		foreach (SecurityElement child in node.Children) 
 		{
-            if (first.Tag == "Trans")
+            if (child.Tag == "Trans")
             {
-                ReadTransformEx(first, trans);
+                ReadTransformEx(child, trans);
                 // Only the first Trans child is applied.
                 break;
             }

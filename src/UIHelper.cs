@@ -464,13 +464,13 @@ public static class UIHelper
 
         // The child is created before the UISprite check, so a prefab without one has its child
         // destroyed again.
-        GameObject task = NGUITools.AddChild(parent, go);
-        UISprite sprite = task.GetComponent<UISprite>();
+        GameObject child = NGUITools.AddChild(parent, go);
+        UISprite sprite = child.GetComponent<UISprite>();
 
         if (sprite == null)
         {
             Debug.LogWarning("uiSprite not found");
-            GameObject.Destroy(task);
+            GameObject.Destroy(child);
             return null;
         }
 
@@ -480,7 +480,7 @@ public static class UIHelper
         sprite.type = GetSpriteType(type);
         sprite.depth = parentDepth + 1 + depth;
         sprite.alpha = alpha;
-        task.transform.localPosition = new Vector3(x - parentSize.x / 2, y + parentSize.y / 2, 0);
+        child.transform.localPosition = new Vector3(x - parentSize.x / 2, y + parentSize.y / 2, 0);
 
         return sprite;
     }
@@ -521,8 +521,8 @@ public static class UIHelper
         }
 
         GameObject go = (GameObject)ResourceMgr.Load("UILayout/UIAtlas/CommonTexture");
-        GameObject task = NGUITools.AddChild(parent, go);
-        UITexture texture = task.GetComponent<UITexture>();
+        GameObject child = NGUITools.AddChild(parent, go);
+        UITexture texture = child.GetComponent<UITexture>();
 
         if (texture == null)
         {
@@ -537,7 +537,7 @@ public static class UIHelper
         texture.SetDimensions(w, h);
         texture.depth = parentDepth + 1 + depth;
         texture.alpha = alpha;
-        task.transform.localPosition = new Vector3(x - parentSize.x / 2, y + parentSize.y / 2, 0);
+        child.transform.localPosition = new Vector3(x - parentSize.x / 2, y + parentSize.y / 2, 0);
 
         return texture;
     }
@@ -545,15 +545,15 @@ public static class UIHelper
     //添加预设
     public static GameObject AddPrefab(GameObject parent, string prefabName, int x, int y, int w, int h, int isPanel)
     {
-        GameObject spellButton = (GameObject)ResourceMgr.Load(prefabName);
-        if (spellButton == null)
+        GameObject prefab = (GameObject)ResourceMgr.Load(prefabName);
+        if (prefab == null)
         {
             Debug.Log("Can't find prefab = " + prefabName);
             return null;
         }
         // The child is instantiated before the parent component check, so an early return there
         // destroys it again.
-        GameObject go = NGUITools.AddChild(parent, spellButton);
+        GameObject go = NGUITools.AddChild(parent, prefab);
         Vector2 parentSize = Vector2.zero;
 
         if (isPanel == 1)

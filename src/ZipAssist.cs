@@ -105,7 +105,7 @@ public class ZipAssist
         while ((theEntry = s.GetNextEntry()) != null)
         {
 
-            string localFilepath = Path.GetDirectoryName(theEntry.Name);
+            string localDirpath = Path.GetDirectoryName(theEntry.Name);
             string localFilename = Path.GetFileName(theEntry.Name);
 
             // Entries that end in a separator have an empty file name and are treated as folders.
@@ -118,7 +118,7 @@ public class ZipAssist
             else
             {
                 // 先新建目录，再创建文件
-                string dstDir = Path.Combine(releaseRootDir, localFilepath);
+                string dstDir = Path.Combine(releaseRootDir, localDirpath);
 
                 // 不允许解压到根目录之外
                 string rootFull = Path.GetFullPath(releaseRootDir).TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
